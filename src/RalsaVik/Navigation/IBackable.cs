@@ -1,0 +1,5 @@
+namespace RalsaVik.Navigation {
+    public interface IBackable {
+        bool ConsumeBack();
+    }
+}
