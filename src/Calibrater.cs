@@ -121,6 +121,8 @@ public class Calibrater : InteractableButton
     public void OnClick()
     {
         HUD.Log("Calibrater:OnClick");
+        if (TrapClickCheck())
+            return;
         ConfigView(true);
         _stereoscope.SetActive(false);
         Write("VIEWING DISTANCE:\n" +

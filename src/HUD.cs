@@ -16,8 +16,14 @@ public class HUD : MonoBehaviour {
     }
 
     public static void Log (string line, bool consoleOnly=false) {
+        Debug.Log(line);
+        if (!consoleOnly && instance != null)
+            instance.GetComponent<Text>().text = line;
     }
 
     public static void LogError (string line, bool consoleOnly=false) {
+        Debug.LogError(line);
+        if (!consoleOnly && instance != null)
+            instance.GetComponent<Text>().text = line;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.XR;
-using RalsaVik.ObjectDisplay.Permissions;
 using DG.Tweening;
 
 public class ScreenFade : MonoBehaviour

@@ -146,6 +146,14 @@ public class StereoDisplay : InteractableObject, IBackable
     chair.OnToggled -= OnCameraHeightUpdated;
   }
   #region image update
+  // None starts at the first card; All resumes the collection's saved card.
+  [System.Flags]
+  public enum DisplayFlags { None = 0, All = -1 }
+
+  public void SetCollection(CardsCollection collection, DisplayFlags flags)
+  {
+    SetCollection(collection, (int) flags);
+  }
 
   // pass in exhibit to set or null to clear the stereoscope
   public void SetCollection(CardsCollection collection, int indexOverride = -1)
@@ -194,7 +202,7 @@ public class StereoDisplay : InteractableObject, IBackable
 
     if(Instance == null)
     {
-      HUD.Log("StereoDisplay:AdjustTexture trying to change textures without a StereoDisplay singleton!", isConstant: true);
+      HUD.Log("StereoDisplay:AdjustTexture trying to change textures without a StereoDisplay singleton!", consoleOnly: true);
       return;
     }
     if(activeCollection == null || activeCollection.Cards.Count == 0)
@@ -215,7 +223,7 @@ public class StereoDisplay : InteractableObject, IBackable
     // OnCollectionFinished.
     if(!activeCollection.CanCycle && ( currentIndex + offset < 0 || currentIndex + offset >= activeCollection.Cards.Count ))
     {
-      HUD.Log("StereoDisplay:AdjustTexture this collection does not allow cycling", isConstant: true);
+      HUD.Log("StereoDisplay:AdjustTexture this collection does not allow cycling", consoleOnly: true);
       if(OnCollectionFinished != null && currentIndex + offset >= activeCollection.Cards.Count)
       {
         OnCollectionFinished(this, activeCollection);
@@ -500,7 +508,7 @@ public class StereoDisplay : InteractableObject, IBackable
 
     if(m_camera == null)
     {
-      HUD.Log("StereoDisplay:SetReferences can't find the main m_camera!", isConstant: true);
+      HUD.Log("StereoDisplay:SetReferences can't find the main m_camera!", consoleOnly: true);
       return false;
     }
 
@@ -511,11 +519,11 @@ public class StereoDisplay : InteractableObject, IBackable
   // call this after preparing images
   public void StartVRMode()
   {
-    HUD.Log("StereoDisplay:StartVRMode starting", isConstant: true);
+    HUD.Log("StereoDisplay:StartVRMode starting", consoleOnly: true);
     previewExcluder.SetPreview(false);
     if(SetReferences())
     {
-      HUD.Log("StereoDisplay:StartVRMode - SetReferences was successful", isConstant: true);
+      HUD.Log("StereoDisplay:StartVRMode - SetReferences was successful", consoleOnly: true);
       // Startup defaults for distance, offset and scale; they replace any adjustments made earlier
       // in the session.
       SetNearAnchorPos(GEAR_DEFAULT_DISTANCE);
@@ -524,7 +532,7 @@ public class StereoDisplay : InteractableObject, IBackable
     }
     else
     {
-      HUD.LogError("StereoDisplay:StartVRMode failed to set references", isConstant: true);
+      HUD.LogError("StereoDisplay:StartVRMode failed to set references", consoleOnly: true);
     }
   }
   #endregion
@@ -593,8 +601,9 @@ public class StereoDisplay : InteractableObject, IBackable
   #endregion
   public void OnClick(bool changeImage = true)
   {
-    // Taps while a card is loading are ignored, and they do not hide the tap message either.
-    if (!canAdvance)
+    // Clicks used for calibration and taps while a card is loading are ignored, and they do not
+    // hide the tap message either.
+    if (Calibrater.TrapClickCheck() || !canAdvance)
     {
       return;
     }

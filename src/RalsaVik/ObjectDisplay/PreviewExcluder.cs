@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.XR;
-using RalsaVik.ObjectDisplay.Permissions;
 using RalsaVik.Utils;
 
 namespace RalsaVik.ObjectDisplay

@@ -27,6 +27,14 @@ namespace RalsaVik.UISystem
 
         private int iconIndex = 0;
 
+        // Named icon indices for ToggleIcon(int)
+        public enum ReticleMode { Loading = 2 }
+
+        public void ToggleIcon(ReticleMode mode)
+        {
+            ToggleIcon((int) mode);
+        }
+
         /// <summary>
         /// Set current icon
         /// </summary>
