@@ -34,11 +34,11 @@ namespace DG.Tweening
         internal abstract void Begin();
         internal abstract void Apply(float time);
 
-        /// <summary>Moves to the given time (clamped to the duration); true once the end is reached.</summary>
+        /// <summary>Moves to the given time (clamped to the duration, within a float step of it); true once the end is reached.</summary>
         internal bool Goto(float time)
         {
             if (!started) { started = true; Begin(); }
-            elapsed = time < duration ? time : duration;
+            elapsed = time < duration - 1e-5f ? time : duration;
             Apply(elapsed);
             return elapsed >= duration;
         }

@@ -74,7 +74,7 @@ namespace RalsaVik.DataRetrieving
         /// <param name="onSuccess"></param>
         void DownloadJSON(JSONConfigsDelegate onSuccess, Action OnError)
         {
-            DownloadJSON(text =>
+            base.DownloadJSON(text =>
             {
                 // The server returns a bare array, which is wrapped as an Items object for
                 // JsonHelper. The wrapped form is what gets cached.

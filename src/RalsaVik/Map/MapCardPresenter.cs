@@ -29,7 +29,7 @@ namespace RalsaVik.Map {
         }
 
         void PresentCard(DataRetrieving.Card card) {
-            if (card != null) {
+            if (card != null && card.Map != null) {
                 PresentCardMap(card.Map);
             }
         }
