@@ -159,6 +159,8 @@ namespace RalsaVik.DataRetrieving
                 this.Narration.Load(true, (CardAudio c1) => { 
                     onProgressUpdate?.Invoke(this);
                 });
+            } else {
+                onProgressUpdate?.Invoke(this);
             }
         }
 
