@@ -574,7 +574,8 @@ namespace UnityEngine
             {
                 bool engineType = f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine");
                 if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                if (typeof(System.Delegate).IsAssignableFrom(f.FieldType) && !engineType) continue;
+                bool unserialized = typeof(System.Delegate).IsAssignableFrom(f.FieldType) || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() != typeof(List<>));
+                if (unserialized && !engineType) continue;
                 f.SetValue(dst, CopyValue(f.GetValue(src), map));
             }
         }
