@@ -53,7 +53,8 @@ namespace UnityEngine
         /// <summary>OVRPlugin.productName, e.g. "Oculus Go".</summary>
         public static string ProductName = "";
 
-        /// <summary>OVRInput.GetUp(b, ...) is true in the next frame, for Active, All and c.</summary>
-        public static void PressOVRButton(OVRInput.RawButton b, OVRInput.Controller c = OVRInput.Controller.Active) { OVRInput.Add(b, c); }
+        /// <summary>OVRInput.GetUp(b, ...) is true in the next frame, for Active, All and c (by default the
+        /// headset's touchpad, where the D-pad is).</summary>
+        public static void PressOVRButton(OVRInput.RawButton b, OVRInput.Controller c = OVRInput.Controller.Touchpad) { OVRInput.Add(b, c); }
     }
 }
