@@ -11,9 +11,7 @@ namespace Mapbox.Utils
         public double x, y;
         public Vector2d(double x, double y) { this.x = x; this.y = y; }
         public static Vector2d operator -(Vector2d a, Vector2d b) { return new Vector2d(a.x - b.x, a.y - b.y); }
-        public static Vector2d operator +(Vector2d a, Vector2d b) { return new Vector2d(a.x + b.x, a.y + b.y); }
         public double sqrMagnitude { get { return x * x + y * y; } }
-        public double magnitude { get { return Math.Sqrt(sqrMagnitude); } }
         public override string ToString() { return "(" + x + ", " + y + ")"; }
     }
 }

@@ -17,7 +17,6 @@ namespace Oculus.Platform
         readonly string error;
         internal Message(string error) { this.error = error; }
         public bool IsError { get { return error != null; } }
-        public string GetError() { return error; }
     }
 
     public class Message<T> : Message

@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
-        public float volume { get; set; } = 1f;
         public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying { get { return playing || oneShotsLeft.Count > 0; } }
@@ -54,8 +53,6 @@ namespace UnityEngine
         {
             if (shot != null) oneShotsLeft.Add(shot.length);
         }
-
-        public void Pause() { playing = false; }
 
         public void Stop()
         {

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName ?? ""; } set { objectName = value; } }
 
-        public int GetInstanceID() { return instanceId; }
-
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
@@ -48,17 +46,6 @@ namespace UnityEngine
             EngineHost.QueueDestroy(obj);
         }
 
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0) { Destroy(obj); return; }
-            EngineHost.Delay(t, () => Destroy(obj));
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!IsNull(obj)) obj.DestroyNow();
-        }
-
         internal virtual void DestroyNow()
         {
             destroyed = true;
@@ -83,14 +70,6 @@ namespace UnityEngine
                 return (T)(Object)copy.components[c.gameObject.components.IndexOf(c)];
             }
             return (T)Cloner.CopyObject(original);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T copy = Instantiate(original);
-            GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
-            if (go != null && parent != null) go.transform.SetParent(parent, false);
-            return copy;
         }
 
         public static Object[] FindObjectsOfType(System.Type type)
@@ -127,8 +106,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         readonly Transform ownTransform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params System.Type[] componentTypes)
         {
             this.name = name;
@@ -164,8 +141,7 @@ namespace UnityEngine
         public Component AddComponent(System.Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (System.Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && !needed.IsAbstract && GetComponent(needed) == null) AddComponent(needed);
+                if (req.m_Type0 != null && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)System.Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
@@ -221,8 +197,6 @@ namespace UnityEngine
 
         public static GameObject FindWithTag(string tag) { return Active.FirstOrDefault(g => g.tag == tag); }
 
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Active.Where(g => g.tag == tag).ToArray(); }
 
         internal override void DestroyNow()
@@ -247,14 +221,10 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
         public override string name { get { return owner.name; } set { owner.name = value; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
-        public bool CompareTag(string t) { return owner.tag == t; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(System.Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
         internal override void DestroyNow()
         {
@@ -288,27 +258,11 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineHost.StartCoroutine(this, routine); }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = EngineHost.FindMessage(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-
-        public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutines(this, routine); }
 
         public void StopAllCoroutines() { EngineHost.StopCoroutines(this, null); }
 
-        public void Invoke(string methodName, float time) { EngineHost.Invoke(this, methodName, time, -1); }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.Invoke(this, methodName, time, repeatRate); }
-
-        public void CancelInvoke() { EngineHost.CancelInvoke(this, null); }
-
-        public void CancelInvoke(string methodName) { EngineHost.CancelInvoke(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -359,12 +313,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentValue) if (t == other) return true;
-            return false;
-        }
-
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -391,13 +339,6 @@ namespace UnityEngine
         }
 
         static float Div(float a, float b) { return b == 0 ? a : a / b; }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentValue == null) return;
-            parentValue.children.Remove(this);
-            parentValue.children.Insert(Mathf.Clamp(index, 0, parentValue.children.Count), this);
-        }
 
         public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; } }
         public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; } }
@@ -436,20 +377,12 @@ namespace UnityEngine
 
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-
-        public void Translate(Vector3 translation) { localPositionValue += localRotationValue * translation; }
 
         /// <summary>Rotates by Euler angles (degrees) about the object's own axes.</summary>
         public void Rotate(Vector3 eulers) { localRotationValue = localRotationValue * Quaternion.Euler(eulers); }
-
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -465,15 +398,10 @@ namespace UnityEngine
             Vector3 d = worldPosition - position;
             if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp);
         }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
     }
 
     [System.AttributeUsage(System.AttributeTargets.Field)]
     public sealed class SerializeField : System.Attribute { }
-
-    [System.AttributeUsage(System.AttributeTargets.Field)]
-    public sealed class HideInInspector : System.Attribute { }
 
     [System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : System.Attribute
@@ -492,9 +420,8 @@ namespace UnityEngine
     [System.AttributeUsage(System.AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : System.Attribute
     {
-        public System.Type m_Type0, m_Type1, m_Type2;
+        public System.Type m_Type0;
         public RequireComponent(System.Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(System.Type requiredComponent, System.Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -504,8 +431,6 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : System.Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     /// <summary>Copies a GameObject hierarchy for Instantiate: serialized fields are copied and references

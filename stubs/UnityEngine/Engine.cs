@@ -40,7 +40,7 @@ namespace UnityEngine
         internal static int frame;
         internal static float time, deltaTime, levelLoadTime;
 
-        class Timer { public MonoBehaviour owner; public string method; public System.Action action; public float at, repeat; }
+        class Timer { public MonoBehaviour owner; public string method; public float at, repeat; }
 
         public static void RegisterScene(string name, System.Action build) { scenes[name] = build; }
 
@@ -311,8 +311,6 @@ namespace UnityEngine
             timers.Add(new Timer { owner = owner, method = method, at = time + delay, repeat = repeat });
         }
 
-        internal static void Delay(float delay, System.Action action) { timers.Add(new Timer { action = action, at = time + delay, repeat = -1 }); }
-
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             if (owner != null) timers.RemoveAll(t => t.owner == (object)owner && (method == null || t.method == method));
@@ -325,8 +323,7 @@ namespace UnityEngine
                 if (t.owner != null && t.owner.destroyed) { timers.Remove(t); continue; }
                 if (time < t.at - 1e-5f) continue;
                 if (t.repeat > 0) t.at += t.repeat; else timers.Remove(t);
-                if (t.action != null) t.action();
-                else if (t.owner.isActiveAndEnabled) SendMessage(t.owner, t.method);
+                if (t.owner.isActiveAndEnabled) SendMessage(t.owner, t.method);
             }
         }
 
@@ -374,7 +371,6 @@ namespace UnityEngine
     {
         public static float time { get { return EngineHost.time; } }
         public static float deltaTime { get { return EngineHost.deltaTime; } }
-        public static float unscaledDeltaTime { get { return EngineHost.deltaTime; } }
         public static float smoothDeltaTime { get { return EngineHost.deltaTime; } }
         public static float timeSinceLevelLoad { get { return EngineHost.time - EngineHost.levelLoadTime; } }
         public static int frameCount { get { return EngineHost.frame; } }
@@ -382,16 +378,14 @@ namespace UnityEngine
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Low = 0, Normal = 2 }
 
     public static class Application
     {
         public static string dataPath { get { return Path.GetFullPath(EngineHost.DataPath); } }
         public static string persistentDataPath { get { return Path.GetFullPath(EngineHost.PersistentDataPath); } }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static NetworkReachability internetReachability { get { return EngineHost.Reachability; } }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static bool isPlaying { get { return true; } }
 
         public static void Quit()
         {
@@ -403,15 +397,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { EngineHost.Log(message?.ToString() ?? "Null"); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { EngineHost.Log("Warning: " + message); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { EngineHost.Log("Error: " + message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void LogException(System.Exception e) { LogError(e); }
     }
 
-    public enum KeyCode { None, A, D, S, W, X, B, Space, Return, Escape, UpArrow, DownArrow, RightArrow, LeftArrow }
+    public enum KeyCode { A, D, S, W, UpArrow, DownArrow, RightArrow, LeftArrow }
 
     public static class Input
     {
@@ -420,21 +411,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        public int value;
-
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
-
         public static int NameToLayer(string layerName) { return System.Array.IndexOf(EngineHost.LayerNames, layerName); }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < EngineHost.LayerNames.Length ? EngineHost.LayerNames[layer] : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     /// <summary>Kept in memory; Save writes them to a file under persistentDataPath, read back on first use.</summary>
@@ -468,9 +445,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -486,7 +460,6 @@ namespace UnityEngine
         readonly string content;
         public TextAsset(string text) { content = text; }
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
     }
 
     public static class Resources
@@ -572,14 +545,12 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
         /// <summary>The scene loads at the end of the frame; the old one's objects are destroyed.</summary>
         public static void LoadScene(string sceneName) { EngineHost.LoadScene(sceneName, false); }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { EngineHost.LoadScene(sceneName, false); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return EngineHost.LoadScene(sceneName, true); }
     }

@@ -7,20 +7,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    // Keeps the parameters it is given; no state machine runs, so a trigger stays set until reset.
+    // Keeps the parameters it is given; no state machine runs, so a trigger stays set.
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
 
-        T Get<T>(string name) { object v; return parameters.TryGetValue(name, out v) && v is T t ? t : default(T); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) { return Get<bool>(name); }
         public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters[name] = false; }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return Get<int>(name); }
     }
 }
 
@@ -46,7 +39,6 @@ namespace UnityEngine.XR
         static XRSettings() { EngineHost.OnReset += () => eyeTextureResolutionScale = 1f; }
         // The headset is a host setting (EngineHost.XRDevice); none set means no device.
         public static string[] supportedDevices { get { return EngineHost.XRDevice == null ? new string[0] : new[] { EngineHost.XRDevice }; } }
-        public static string loadedDeviceName { get { return EngineHost.XRDevice ?? ""; } }
         public static float eyeTextureResolutionScale { get; set; } = 1f;
     }
 
@@ -58,7 +50,7 @@ namespace UnityEngine.XR
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+    public enum AnalyticsResult { Ok }
 
     // The analytics service is not rebuilt: each event and its parameters go to the log.
     public static class Analytics

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get; set; }
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return origin + m_Direction * distance; }
     }
 
     public struct RaycastHit
@@ -20,7 +19,6 @@ namespace UnityEngine
         public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public class Collider : Component
@@ -178,7 +176,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         const float ScreenWidth = 1920, ScreenHeight = 1080;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f, fieldOfView = 60f;
+        public float nearClipPlane = 0.3f, fieldOfView = 60f;
 
         // The first enabled camera on an active object tagged "MainCamera".
         public static Camera main

@@ -84,7 +84,6 @@ namespace UnityEngine
         {
             System.Array.Copy(points, positions, System.Math.Min(points.Length, positions.Length));
         }
-        public Vector3 GetPosition(int index) { return positions[index]; }
         // Kept as a copy of the keys, as Unity does, so later changes to the given gradient don't show.
         public Gradient colorGradient
         {
@@ -166,8 +165,8 @@ namespace UnityEngine
     }
 
     public enum RenderTextureFormat { ARGB32 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum RenderTextureReadWrite { Default }
+    public enum FilterMode { Bilinear, Trilinear }
 
     public class RenderTexture : Texture
     {
@@ -176,7 +175,6 @@ namespace UnityEngine
 
         // The image last drawn into this texture (Graphics.DrawTexture): a smoothed copy's origin.
         internal Texture source;
-        bool created;
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
@@ -189,9 +187,8 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
 
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; source = null; }
-        public bool IsCreated() { return created; }
+        public bool Create() { return true; }
+        public void Release() { source = null; }
         protected internal override void OnDestroyEngine() { Release(); }
     }
 
@@ -247,9 +244,6 @@ namespace UnityEngine
         GradientColorKey[] ck = { new GradientColorKey(new Color(1f, 1f, 1f, 1f), 0f), new GradientColorKey(new Color(1f, 1f, 1f, 1f), 1f) };
         GradientAlphaKey[] ak = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])ck.Clone(); } set { SetKeys(value, ak); } }
-        public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])ak.Clone(); } set { SetKeys(ck, value); } }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
             ck = (GradientColorKey[])colorKeys.Clone();
@@ -259,25 +253,6 @@ namespace UnityEngine
         }
 
         internal Gradient Copy() { var g = new Gradient(); g.SetKeys(ck, ak); return g; }
-
-        // Blends linearly between the keys around the time; before the first / after the last key it holds.
-        static float Blend(int n, System.Func<int, float> time, float t, out int i)
-        {
-            if (n == 0 || t <= time(0)) { i = 0; return 0f; }
-            for (i = 0; i < n - 1; i++)
-                if (t < time(i + 1)) return (t - time(i)) / (time(i + 1) - time(i));
-            return 0f;
-        }
-
-        public Color Evaluate(float time)
-        {
-            int i, j;
-            float f = Blend(ck.Length, k => ck[k].time, time, out i);
-            float g = Blend(ak.Length, k => ak[k].time, time, out j);
-            Color c0 = ck.Length > 0 ? ck[i].color : new Color(1f, 1f, 1f, 1f), c1 = i + 1 < ck.Length ? ck[i + 1].color : c0;
-            float a0 = ak.Length > 0 ? ak[j].alpha : 1f, a1 = j + 1 < ak.Length ? ak[j + 1].alpha : a0;
-            return new Color(c0.r + (c1.r - c0.r) * f, c0.g + (c1.g - c0.g) * f, c0.b + (c1.b - c0.b) * f, a0 + (a1 - a0) * g);
-        }
     }
 
     public struct Keyframe
@@ -303,18 +278,6 @@ namespace UnityEngine
             get { return (Keyframe[])k.Clone(); }
             set { k = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); System.Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); }
         }
-        public int length { get { return k.Length; } }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
         // Cubic Hermite between the keys around the time, from their values and tangents; clamped outside.
         public float Evaluate(float time)
         {
@@ -333,7 +296,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public float intensity { get; set; } = 1f;
     }
 
     public static class RenderSettings
