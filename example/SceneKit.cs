@@ -38,20 +38,10 @@ public static class SceneKit
         return box;
     }
 
-    /// <summary>
-    /// Adds a component as a scene file holds it: null serialized fields get what Unity's deserializer gives
-    /// them (empty events, lists, arrays and strings, new serializable objects).
-    /// </summary>
-    public static T Add<T>(GameObject go) where T : Component
-    {
-        T c = go.AddComponent<T>();
-        Deserialize(c);
-        return c;
-    }
-
+    /// <summary>Adds a component with its serialized fields set, as a scene file holds it.</summary>
     public static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
     {
-        T c = Add<T>(go);
+        T c = go.AddComponent<T>();
         foreach (var (field, value) in fields) Set(c, field, value);
         return c;
     }
@@ -93,23 +83,6 @@ public static class SceneKit
             return list;
         }
         return value;
-    }
-
-    static void Deserialize(object o)
-    {
-        for (System.Type t = o.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null) continue;
-                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                System.Type ft = f.FieldType;
-                if (ft == typeof(string)) f.SetValue(o, "");
-                else if (ft.IsArray) f.SetValue(o, System.Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, System.Activator.CreateInstance(ft));
-                else if (!typeof(Object).IsAssignableFrom(ft) && !typeof(System.Delegate).IsAssignableFrom(ft) && !ft.IsAbstract
-                         && (ft.IsSerializable || ft.Namespace == "UnityEngine" || ft.Namespace == "UnityEngine.Events") && ft.GetConstructor(System.Type.EmptyTypes) != null)
-                    f.SetValue(o, System.Activator.CreateInstance(ft));
-            }
     }
 
     public static T Text<T>(string name, Transform parent, Vector3 localPosition, string text = "") where T : TMP_Text

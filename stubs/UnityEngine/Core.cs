@@ -143,6 +143,7 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
                 if (req.m_Type0 != null && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)System.Activator.CreateInstance(type, true);
+            Cloner.FillSerialized(c);
             c.Attach(this);
             components.Add(c);
             EngineHost.ComponentAdded(c);
@@ -493,16 +494,36 @@ namespace UnityEngine
                     if (!f.IsInitOnly && !f.IsNotSerialized) yield return f;
         }
 
+        static bool EngineField(FieldInfo f) { return f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine"); }
+
+        /// <summary>A script's field that Unity serializes: public or [SerializeField], not a delegate nor a collection other than List.</summary>
+        static bool Serialized(FieldInfo f)
+        {
+            System.Type t = f.FieldType;
+            return (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && !typeof(System.Delegate).IsAssignableFrom(t)
+                && (!t.IsGenericType || t.GetGenericTypeDefinition() == typeof(List<>));
+        }
+
+        /// <summary>What Unity's deserializer gives a new script's null serialized fields: empty strings, arrays,
+        /// lists and events, new serializable objects.</summary>
+        internal static void FillSerialized(Component c)
+        {
+            foreach (FieldInfo f in Fields(c.GetType()))
+            {
+                if (EngineField(f) || !Serialized(f) || f.GetValue(c) != null) continue;
+                System.Type t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(c, "");
+                else if (t.IsArray) f.SetValue(c, System.Array.CreateInstance(t.GetElementType(), 0));
+                else if (!typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && (t.IsSerializable || t.Namespace == "UnityEngine.Events")
+                         && t.GetConstructor(System.Type.EmptyTypes) != null)
+                    f.SetValue(c, System.Activator.CreateInstance(t));
+            }
+        }
+
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in Fields(src.GetType()))
-            {
-                bool engineType = f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine");
-                if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                bool unserialized = typeof(System.Delegate).IsAssignableFrom(f.FieldType) || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() != typeof(List<>));
-                if (unserialized && !engineType) continue;
-                f.SetValue(dst, CopyValue(f.GetValue(src), map));
-            }
+                if (EngineField(f) || Serialized(f)) f.SetValue(dst, CopyValue(f.GetValue(src), map));
         }
 
         static object CopyValue(object value, Dictionary<Object, Object> map)
