@@ -441,18 +441,17 @@ namespace UnityEngine
         internal static GameObject Clone(GameObject original, Transform parent)
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            List<GameObject> copies = new List<GameObject>();
             GameObject root = null;
             EngineHost.Deferred(() =>
             {
-                root = CopyTree(original, parent, map, copies);
+                root = CopyTree(original, parent, map);
                 foreach (KeyValuePair<Object, Object> pair in map)
                     if (pair.Key is Component src && !(src is Transform)) CopyFields(src, (Component)pair.Value, map);
             });
             return root;
         }
 
-        static GameObject CopyTree(GameObject original, Transform parent, Dictionary<Object, Object> map, List<GameObject> copies)
+        static GameObject CopyTree(GameObject original, Transform parent, Dictionary<Object, Object> map)
         {
             GameObject copy = new GameObject(original.name + (parent == null ? "(Clone)" : ""));
             map[original] = copy;
@@ -474,8 +473,7 @@ namespace UnityEngine
                 if (c is Behaviour b) ((Behaviour)cc).enabled = b.enabled;
                 EngineHost.ComponentAdded(cc);
             }
-            copies.Add(copy);
-            foreach (Transform child in original.transform.children) CopyTree(child.gameObject, copy.transform, map, copies);
+            foreach (Transform child in original.transform.children) CopyTree(child.gameObject, copy.transform, map);
             return copy;
         }
 

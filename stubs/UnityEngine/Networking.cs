@@ -6,7 +6,6 @@
 // Vorbis clips with NVorbis.
 using System.Collections.Generic;
 using System.IO;
-using UnityEngine.Networking;
 
 namespace UnityEngine
 {
