@@ -238,11 +238,6 @@ public class StereoDisplay : InteractableObject, IBackable
       {
         pressSound.Play();
       }
-
-      // Saves the index being left, before it changes, so resuming shows the card viewed before
-      // the last step.
-      PlayerPrefs.SetInt("lastIndex" + activeCollection.Code, currentIndex);
-      PlayerPrefs.Save();
     }
 
     // Turns "reload current" into a step of +1 from the previous index, so the loop below lands on
@@ -262,6 +257,10 @@ public class StereoDisplay : InteractableObject, IBackable
       currentIndex = (int) Mathf.Repeat(currentIndex + offset, activeCollection.Cards.Count);
     }
     while(!activeCollection.Cards[currentIndex].IsAvailable() && currentIndex != searchIndex);
+
+    // Saves the index of the card now shown, so resuming shows the card viewed last.
+    PlayerPrefs.SetInt("lastIndex" + activeCollection.Code, currentIndex);
+    PlayerPrefs.Save();
 
     message += "setting to image #" + currentIndex;
     HUD.Log(message);

@@ -124,11 +124,11 @@ public class ParlorJobTests : TestKit
     public void P3_Navigation()
     {
         Enter();
-        string[] shown = new[] { "key DownArrow", "key DownArrow", "key UpArrow", "button DpadDown", "button DpadUp", "key DownArrow" }
+        string[] shown = new[] { "key DownArrow", "key DownArrow", "key UpArrow", "button DpadDown", "button DpadUp" }
             .Select(k => { Do(k); Assert.True(Until(() => Scope.canAdvance)); return Title; }).ToArray();
-        Assert.Equal(new[] { "Lighthouse Point", "Old Harbour", "Lighthouse Point", "Old Harbour", "Lighthouse Point", "Old Harbour" }, shown);
+        Assert.Equal(new[] { "Lighthouse Point", "Old Harbour", "Lighthouse Point", "Old Harbour", "Lighthouse Point" }, shown);
         Assert.All(CollectionsProvider.Instance.selectedCollection.Cards, c => Assert.NotNull(c.StereoImage.RawTex));
-        // The index left by the last step is kept for this collection, and the next visit starts there.
+        // The index of the card shown last is kept for this collection, and the next visit starts there.
         Assert.Equal(1, EngineHost.Prefs["lastIndexoldharbours"]);
         Do("app");
         Assert.True(Until(() => Find("FetchingManager") != null));

@@ -96,21 +96,21 @@ public class RuleTests : TestKit
         step(1);                             // wraps to a
         step(-1);                            // wraps back to d
         Assert.Equal(new[] { "a", "c", "d", "a", "d" }, shown);
-        // The index saved is the one being left (a's, on the last step); resuming starts there.
-        Assert.Equal(0, PlayerPrefs.GetInt("lastIndexoldtour"));
+        // The index saved is the one of the card shown last (d's); resuming starts there.
+        Assert.Equal(3, PlayerPrefs.GetInt("lastIndexoldtour"));
         display.SetCollection(tour);
-        Assert.Equal("a", display.ActiveCard.title);
+        Assert.Equal("d", display.ActiveCard.title);
 
         // A collection that does not cycle stops at both ends; only running past the last card finishes it.
         Assert.True(Until(() => display.canAdvance));
         tour.CanCycle = false;
-        step(-1);
-        Assert.Equal(0, finished);
-        display.SetCollection(tour, 3);
-        Assert.True(Until(() => display.canAdvance));
         step(1);
         Assert.Equal(1, finished);
         Assert.Equal("d", display.ActiveCard.title);
+        display.SetCollection(tour, 0);
+        Assert.True(Until(() => display.canAdvance));
+        step(-1);
+        Assert.Equal(1, finished);
 
         display.SetCollection(new CardsCollection("Empty"), 0);
         Assert.Null(shown.Last());
