@@ -245,6 +245,24 @@ public class RuleTests : TestKit
     }
 
     [Fact]
+    public void Card_Load_EndsOnAFailedMediaAndALaterLoadTriesItAgain()
+    {
+        // Offline, the image fails at once: the load ends there and reports the card once, not available.
+        EngineHost.Reachability = NetworkReachability.NotReachable;
+        var card = new Card(Config("harbour.png", "harbour.ogg"));
+        var reports = new List<bool>();
+        card.Load(false, c => reports.Add(c.IsAvailable()));
+        Frames(0.5f);
+        Assert.Equal(new[] { false }, reports);
+        Assert.Equal(ContentAvailability.Failed, card.StereoImage.Availability);
+
+        EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        card.Load(false, c => reports.Add(c.IsAvailable()));
+        Assert.True(Until(() => reports.Count == 2));
+        Assert.True(reports[1] && Cached("harbour.png") && Cached("harbour.ogg"));
+    }
+
+    [Fact]
     public void CardMap_Envelope_TakesTheBlockAroundTheNearestCorner()
     {
         // Zoom 2 tile 2/2/1 spans longitudes 0..90 and latitudes 66.51..0; one point near each corner.

@@ -170,30 +170,33 @@ namespace RalsaVik.DataRetrieving
             ContentAvailability desiredAvailability = inMemory ? ContentAvailability.Assigned : ContentAvailability.Cached;
             // Declared before assignment so the lambda can refer to itself as the completion
             // callback of each media load.
-            Action OnPartUpdated = null;
+            Action<ContentAvailability> OnPartUpdated = null;
             // Loads one media at a time in the order image, narration, map; each completion
-            // re-enters here until all reach the desired level, then reports once. A media that
-            // ends Failed is below both levels, so it would be loaded again.
-            OnPartUpdated = () =>
+            // re-enters here with the media's state until all reach the desired level, then
+            // reports once. A media that ends Failed ends the call and is tried again only by a
+            // later Load.
+            OnPartUpdated = (ContentAvailability loaded) =>
             { 
 
-                if (this.StereoImage != null && this.StereoImage.Availability < desiredAvailability) {
+                if (loaded == ContentAvailability.Failed) {
+                    onProgressUpdate?.Invoke(this);
+                } else if (this.StereoImage != null && this.StereoImage.Availability < desiredAvailability) {
                     StereoImage.Load(inMemory, (CardImage c) => { 
-                        OnPartUpdated();
+                        OnPartUpdated(c.Availability);
                     });
                 } else if (this.Narration != null && this.Narration.Availability < desiredAvailability) {
                     Narration.Load(inMemory, (CardAudio c) => { 
-                        OnPartUpdated();
+                        OnPartUpdated(c.Availability);
                     });
                 } else if (this.Map != null && this.Map.Availability < desiredAvailability) {
                     Map.Load(inMemory, (CardMap c) => { 
-                        OnPartUpdated();
+                        OnPartUpdated(c.Availability);
                     });
                 } else {
                     onProgressUpdate?.Invoke(this);
                 }               
             };
-            OnPartUpdated();
+            OnPartUpdated(ContentAvailability.Missing);
         }
 
         /* Report the progress of the loading of the medias (StereoImage, Narration and Map), accordingly the completion of the load function. */
