@@ -314,16 +314,26 @@ public class RuleTests : TestKit
         Fetcher.AllowDataNetwork = false;
         Assert.Equal(new[] { false, true, true }, events);
 
-        // One routine however often it is started: it reports the connection at once, then each change; stopped, it is quiet.
+        // One routine however often it is started, and each change reported once, the setting's own included:
+        // a download the setting stopped resumes when it allows mobile data again. Stopped, the routine is quiet.
+        var harbours = new SKUDownloader("harbours", new CardsCollection("Old Harbours"), null);
         events.Clear();
         Fetcher.StartConnectionRoutine();
         Fetcher.StartConnectionRoutine();
+        EngineHost.Reachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+        Fetcher.AllowDataNetwork = true;
+        Assert.True(Until(() => harbours.Collection.Cards.Count == 2));
+        harbours.Download(true);
+        Fetcher.AllowDataNetwork = false;
+        Frames(1.5f, 0.1f);
+        Fetcher.AllowDataNetwork = true;
+        Assert.True(Until(() => harbours.IsReady()));
         EngineHost.Reachability = NetworkReachability.NotReachable;
         Frames(1.2f, 0.2f);
         Fetcher.StopConnectionRoutine();
         EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Frames(1.2f, 0.2f);
-        Assert.Equal(new[] { true, false }, events);
+        Assert.Equal(new[] { true, false, true, false }, events);
     }
 
     [Fact]
@@ -337,10 +347,10 @@ public class RuleTests : TestKit
         Assert.Contains("\"HARB-01\"", got);
 
         var harbours = new JSONFetcher("harbours");
-        harbours.TrySaveInCache("[1]");
+        harbours.TrySaveInCache("[\"Häfen & Quays\"]");
         Assert.True(Cached("10_en_harbours.json"));
         harbours.RetrieveJSONFromCache(t => got = t, () => failed++);
-        Assert.True(Until(() => got == "[1]"));
+        Assert.True(Until(() => got == "[\"Häfen & Quays\"]"));
 
         // A version bump asks the new API path and no longer finds the old cached copy.
         JSONFetcher.JSON_VERSION = "11";

@@ -32,7 +32,9 @@ namespace RalsaVik.DataRetrieving
 				if (_allowDataNetwork != value)
 				{
 					_allowDataNetwork = value;
-					// Sends the combined CanConnect value, not the new setting alone.
+					// Sends the combined CanConnect value, not the new setting alone, and keeps it as
+					// the last one reported, so the checker routine does not report it again.
+					couldConnect = CanConnect;
 					if (OnCanConnectChanged != null)
 						OnCanConnectChanged(CanConnect);
 				}

@@ -66,7 +66,7 @@ namespace RalsaVik.DataRetrieving
 
 		public void TrySaveInCache (string data)
 		{
-			Cacher.WriteInCache (JSON_LOCAL, Encoding.ASCII.GetBytes (data), true);
+			Cacher.WriteInCache (JSON_LOCAL, Encoding.UTF8.GetBytes (data), true);
 		}
 	} // class
 } // namespace
