@@ -3,12 +3,12 @@ using UnityEngine;
 public class AngularHelp
 {
     /// <summary>
-    /// With low at 0, this maps [0, hi] to [0, 1].
+    /// Maps [low, hi] to [0, 1].
     /// </summary>
     public static float Scale(float input, float low, float hi)
     {
         float val = Mathf.Clamp(input, low, hi);
-        return (val - low) / hi;
+        return (val - low) / (hi - low);
     }
 
     /// <summary>

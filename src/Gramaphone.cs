@@ -61,13 +61,12 @@ public class Gramaphone : InteractableSwitch
     }
 
     /// <summary>
-    /// Saves the position even when stopped. Sends StopMusic only if playback was still running, so
-    /// the session's listening time is still reported.
+    /// Saves the position and sends StopMusic only if playback was still running, so the session's
+    /// listening time is still reported; a stopped record keeps the position saved when it stopped.
     /// </summary>
     private void OnDestroy() {
-        SavePlayingPoint();
-
         if (turnedOn) {
+            SavePlayingPoint();
             Analytics.CustomEvent("StopMusic",
                 new Dictionary<string, object> {
                     {"duration", Time.time - startTime} // seconds

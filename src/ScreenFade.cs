@@ -47,9 +47,12 @@ public class ScreenFade : MonoBehaviour
 
 	public void StartFade(float fadeColor, float duration = 1)
 	{
+		// The quad stays shown while the fade runs and while dimmed, and is hidden once a fade back
+		// to 0 has finished.
 		DOTween.Sequence()
 			.AppendCallback(() => StartCoroutine(FadeTo(fadeColor, duration)))
-			.AppendCallback(() => FadeEnabled(false));
+			.AppendInterval(duration)
+			.AppendCallback(() => FadeEnabled(fadeColor > 0));
 	}
 
 	public void FadeInOut(float duration, float delay)

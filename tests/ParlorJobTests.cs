@@ -102,6 +102,7 @@ public class ParlorJobTests : TestKit
         Assert.Equal(0.001f, T("LeftDisplay").localPosition.x, 5);
         Assert.Equal(-0.001f, T("RightDisplay").localPosition.x, 5);
         Assert.Equal(0.7f, Mat("ScreenFade").color.a, 3);
+        Assert.True(T("ScreenFade").GetComponent<Renderer>().enabled);  // the dimming shows
         Assert.Null(Find("TapMessage"));
         // Old Harbour is crisp: its full-size texture once in view; each eye pane shows its half of the card.
         CardImage image = Scope.ActiveCard.StereoImage;
@@ -118,6 +119,7 @@ public class ParlorJobTests : TestKit
         Near(V(0, 1.3f, 0.9f), scope.position);
         Near(Vector3.one, scope.localScale);
         Assert.Equal(0f, Mat("ScreenFade").color.a, 3);
+        Assert.False(T("ScreenFade").GetComponent<Renderer>().enabled);
     }
 
     [Fact]
@@ -216,6 +218,7 @@ public class ParlorJobTests : TestKit
         // A held drag with the controller: the card follows it, a metre ahead at a quarter down to the desk.
         Do("controller connected", "hold DeskCard 3");
         Near(V(0.2f, 1.6f - 0.84f * 0.25f, 1.3f), card.position);
+        Assert.True(Vector3.Dot(card.forward, (card.position - V(0, 1.6f, 0)).normalized) > 0.95f);  // its front to the eyes, as picked up
     }
 
     [Fact]
@@ -328,8 +331,13 @@ public class ParlorJobTests : TestKit
         float saved = (float)EngineHost.Prefs["GramaphonePosition"];
         Assert.InRange(saved, 1.5f, 1.8f);
         Assert.Equal(1, Count("Analytics event StopMusic: duration="));
+        // Kept across a visit to the menu: the next play resumes where it stopped.
+        Do("app");
+        Assert.True(Until(() => Find("FetchingManager") != null));
+        Launch();
+        music = T("Gramophone").GetComponent<AudioSource>();
         Do("wait 1", "click Gramophone");
-        Assert.InRange(music.time, saved, saved + 0.15f);  // resumes where it stopped
+        Assert.InRange(music.time, saved, saved + 0.15f);
     }
 
     [Fact]
@@ -423,6 +431,11 @@ public class ParlorJobTests : TestKit
         Assert.False(hand.gameObject.activeSelf);
         Assert.Null(Find("GearVRController"));
         Assert.Equal("Tap on the stereoscope to begin!", Text("TapMessage"));
+        // Connected before the parlor loads: its raycaster casts the parabola from the start, ending at the notepad.
+        Do("controller connected", "app");
+        Launch();
+        Do("click Notepad");
+        Near(T("Notepad").position, ParabolicPhysicsRaycaster.ParabolicPoints.Last(), 0.1f);
     }
 
     [Theory, InlineData("", 1.25f, 0f, OVRManager.TiledMultiResLevel.LMSMedium, "GearVRController"),
@@ -491,7 +504,7 @@ public class ParlorJobTests : TestKit
         Assert.Equal(2, pov.childCount);  // destroyed at the end of the frame
         Frames(0.05f);
         Assert.Equal(0, pov.childCount);
-        Assert.Equal(new[] { 0.5f, 1f, 36f, -36f, 0f, 0.6f, 1f }, new[] { AngularHelp.Scale(5, 0, 10), AngularHelp.Scale(15, 0, 10),
+        Assert.Equal(new[] { 0.5f, 1f, 36f, -36f, 0f, 0.6f, 1f }, new[] { AngularHelp.Scale(7.5f, 5, 10), AngularHelp.Scale(15, 0, 10),
             AngularHelp.CalcAdjustment(0.3f, 0.2f), AngularHelp.CalcAdjustment(0.7f, 0.2f), AngularHelp.CalcAdjustment(0.5f, 0.2f),
             AngularHelp.ClampToCenterRange(0.9f, 0.2f), AngularHelp.ClampToCenterRangeAndScale(0.6f, 0.2f, 2f) }.Select(v => (float)System.Math.Round(v, 4)));
         Assert.Equal("a/b/c", CombineHelper.CombinePaths("a", "b", "c"));

@@ -70,6 +70,7 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         protected virtual void OnEnable() { if (!s_Raycasters.Contains(this)) s_Raycasters.Add(this); }
         protected virtual void OnDisable() { s_Raycasters.Remove(this); }
+        protected virtual void Start() { }
     }
 
     public class EventSystem : MonoBehaviour

@@ -67,7 +67,7 @@ namespace RalsaVik.InteractiveObjects
                 controllerForward.y = Mathf.Lerp(m_camera.transform.position.y, zoomer.deskAnchor.position.y, 0.25f);
 
                 Vector3 cameraDirection = Vector3.ProjectOnPlane(controllerForward - m_camera.transform.parent.position, Vector3.up).normalized;
-                Vector3 cameraRight = Vector3.Cross(cameraDirection, Vector3.up).normalized;
+                Vector3 cameraRight = Vector3.Cross(Vector3.up, cameraDirection).normalized;
 
                 // Twisting the controller around the vertical yaws the card by the same signed
                 // angle, scaled by rotationFactor.

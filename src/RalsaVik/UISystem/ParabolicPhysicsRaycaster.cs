@@ -57,6 +57,14 @@ namespace RalsaVik.UISystem
             GvrControllerInput.OnStateChanged -= GvrController_OnStateChanged;
         }
 
+        protected override void Start()
+        {
+            base.Start();
+            // Applies the current state once at startup, since the state-change event fires only
+            // on later changes.
+            GvrController_OnStateChanged(GvrControllerInput.State, GvrConnectionState.Error);
+        }
+
         private void GvrController_OnStateChanged(GvrConnectionState state, GvrConnectionState oldState)
         {
             // Only a change of state updates the mode. Any state other than Connected selects the
