@@ -198,10 +198,11 @@ public class MenuJobTests : TestKit
         Assert.False(warning.enabled);
         Assert.False(Fetcher.AllowDataNetwork);
 
-        // Offline: the warning shows and the download stops, its cards failing, until the network is back.
+        // Offline: the warning shows and the download stops until the network is back, then resumes on its own.
         runner.Execute("network none");
         runner.Execute("wait 1.1");
         Assert.Equal("MenuCanvas/NetworkMessage: Can't connect to the Internet.", Line(Show(runner), "MenuCanvas/NetworkMessage:"));
+        Assert.Equal("PendingShelf", ShelfOf("Old Harbours"));
         int cached = Directory.GetFiles(CacheFolder).Length;
         runner.Execute("wait 2");
         Assert.Equal(cached, Directory.GetFiles(CacheFolder).Length);
@@ -211,7 +212,6 @@ public class MenuJobTests : TestKit
         runner.Execute("wait 1.1");
         Assert.False(warning.enabled);
         Assert.Equal("", Line(Show(runner), "MenuCanvas/NetworkMessage:"));
-        runner.Execute("click Old Harbours");
         Assert.True(Until(() => ShelfOf("Old Harbours") == "ReadyShelf", 4));
         Assert.All(HarbourFiles, f => Assert.True(Cached(f), f));
 

@@ -42,7 +42,8 @@ namespace RalsaVik.DataRetrieving
 		}
 
 		/// <summary>
-		/// Called once per second if the ability to connect changes.
+		/// Called when the ability to connect changes: by the checker routine once per second, by
+		/// AllowDataNetwork, or by FetchLocalFirst when it finds it can't connect.
 		/// </summary>
 		public static Action<bool> OnCanConnectChanged;
 
@@ -154,6 +155,14 @@ namespace RalsaVik.DataRetrieving
             if (CanConnect)
             {
                 return new Fetcher(webURI, success, failure, URIType.Web, contentType);
+            }
+            // An outage seen here before the checker routine saw it is reported at once, so a running
+            // download stops as when the routine reports it.
+            if (couldConnect)
+            {
+                couldConnect = false;
+                if (OnCanConnectChanged != null)
+                    OnCanConnectChanged(false);
             }
             // Fails at once with a null request, so failure handlers must accept null. No Fetcher
             // is returned.
