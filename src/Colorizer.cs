@@ -31,7 +31,7 @@ public class Colorizer : MonoBehaviour
         foreach (var renderer in renderers)
         {
             Material material;
-            if (UseInstanceWhenNotEditorMode)
+            if (UseInstanceWhenNotEditorMode && Application.isPlaying)
             {
                 // renderer.material gives this renderer its own copy, so other objects are
                 // unchanged. sharedMaterial edits the asset for every renderer that uses it.

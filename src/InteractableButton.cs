@@ -17,9 +17,12 @@ public class InteractableButton : InteractableObject
     public UnityAction offAction = new UnityAction (() => {});
 
     protected virtual void Press() {
-		// Objects are enabled before onAction runs, so the action sees them active.
+		// Objects are enabled and disabled before onAction runs, so the action sees them set.
 		foreach (GameObject go in enableWhenPressed) {
 			go.SetActive (true);
+		}
+		foreach (GameObject go in disableWhenPressed) {
+			go.SetActive (false);
 		}
         onAction.Invoke ();
         // Presses in the first doNotPlaySoundUntilAfterSeconds after a level loads play no sound.

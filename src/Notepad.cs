@@ -44,6 +44,7 @@ public class Notepad : MonoBehaviour
         else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         // Save reference to the text display for future updates

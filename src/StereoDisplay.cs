@@ -248,7 +248,8 @@ public class StereoDisplay : InteractableObject, IBackable
       currentIndex -= 1;
     }
 
-    int searchIndex = currentIndex;
+    // The start index is wrapped too, so a reload at index 0 starts from the last card.
+    int searchIndex = (int) Mathf.Repeat(currentIndex, activeCollection.Cards.Count);
     // Repeat wraps both ways, e.g. 4 cards, index 0, offset -1 gives 3. Unavailable cards are
     // skipped; the loop ends on returning to the start index, which then is used even if
     // unavailable.
@@ -390,6 +391,7 @@ public class StereoDisplay : InteractableObject, IBackable
     }
     else
     {
+      presentationMode = false;
       BringIntoView(broughtToView);
     }
     presentationMode = activate;
@@ -439,7 +441,7 @@ public class StereoDisplay : InteractableObject, IBackable
   public void BringIntoView(bool bring)
   {
     // In presentation mode only a bring request gets through; ActivatePresentation clears the mode
-    // after its own calls.
+    // before it sends the display back.
     if(presentationMode && !bring)
     {
       return;
@@ -459,6 +461,9 @@ public class StereoDisplay : InteractableObject, IBackable
     HUD.Log("StereoDisplay:BringIntoView", broughtToView);
 
     reticle.ToggleIcon(!bring);
+
+    // An earlier move still running is stopped, so its completion cannot turn full resolution on.
+    transform.DOKill();
 
     // set display offset & dimming
     SetLROffset((bring ? currentImageOffset : 0f), time);

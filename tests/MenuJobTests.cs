@@ -271,6 +271,13 @@ public class MenuJobTests : TestKit
         runner.Execute("wait 0.3");
         Assert.Equal("Shelves/ReadyShelf/Title: Ready to view", Line(Show(runner), "Shelves/ReadyShelf/Title:"));
         Assert.Equal(z, book.transform.localPosition.z, 3);
+
+        // A book that left the loading shelf while sliding in is highlighted by the ready shelf alone.
+        LookAt(Book("Old Harbours").GetComponentInChildren<Collider>().transform.position);
+        runner.Execute("wait 0.3");
+        string shown = Show(runner);
+        Assert.Equal("Shelves/ReadyShelf/Title: Old Harbours", Line(shown, "Shelves/ReadyShelf/Title:"));
+        Assert.Equal("Shelves/LoadingShelf/Title: Downloading", Line(shown, "Shelves/LoadingShelf/Title:"));
     }
 
     /// <summary>Turns the head and the hand pointer to a point, as the user looking at it.</summary>

@@ -387,6 +387,10 @@ public class ParlorJobTests : TestKit
         Enter();
         Do("click Stereoscope", "wait 1.1", "app", "wait 1.1");
         Near(V(0, 1.3f, 0.9f), T("Stereoscope").position);  // the first press sends the stereoscope back
+        // Sent back while still coming into view, it stays back at the smaller texture.
+        Do("click Stereoscope", "wait 0.3", "app", "wait 1.1");
+        Near(V(0, 1.3f, 0.9f), T("Stereoscope").position);
+        Assert.Same(Scope.ActiveCard.StereoImage.FilteredTex, Mat("LeftDisplay").mainTexture);
         runner.FrameTime = 0.3f;  // held a frame of 0.3 s: a long press
         Do("app");
         runner.FrameTime = 0.05f;
@@ -402,6 +406,10 @@ public class ParlorJobTests : TestKit
         Do("app");
         Assert.True(Scope == null);
         Assert.NotNull(Object.FindObjectOfType<FetchingManager>());
+        // Only the new menu's books follow the collection; the parlor's and the first menu's let go.
+        Assert.True(Until(() => Object.FindObjectsOfType<CardCollectionSKUInterface>().Length == 2, 5));
+        Assert.All(CollectionsProvider.Instance.selectedCollection.OnCollectionUpdated.GetInvocationList(),
+            d => Assert.True((Object)d.Target != null, "a destroyed book"));
     }
 
     [Fact]
@@ -436,6 +444,8 @@ public class ParlorJobTests : TestKit
         Launch();
         Do("click Notepad");
         Near(T("Notepad").position, ParabolicPhysicsRaycaster.ParabolicPoints.Last(), 0.1f);
+        // The pointer reports where the parabola hit, not a point on its straight ray.
+        Near(ParabolicPhysicsRaycaster.ParabolicPoints.Last(), GvrPointerInputModule.Pointer.CurrentRaycastResult.worldPosition, 0.01f);
     }
 
     [Theory, InlineData("", 1.25f, 0f, OVRManager.TiledMultiResLevel.LMSMedium, "GearVRController"),

@@ -112,6 +112,10 @@ public class RuleTests : TestKit
         step(-1);
         Assert.Equal(1, finished);
 
+        // With no card available a reload at index 0 goes round once and stays on the last card.
+        display.SetCollection(Collection("Lost", "xy", cached: ""), 0);
+        Assert.Equal("y", shown.Last());
+
         display.SetCollection(new CardsCollection("Empty"), 0);
         Assert.Null(shown.Last());
     }
@@ -542,6 +546,7 @@ public class RuleTests : TestKit
         Frames(0.8f, 0.1f);
         Assert.Equal(new[] { "drag" }, events);
         selector.OnPointerUp(null);
+        selector.OnPointerClick(null);       // the release's click ends the drag, it is no click
         Assert.Equal(new[] { "drag", "end" }, events);
 
         // Leaving during a hold cancels it.
@@ -635,6 +640,16 @@ public class RuleTests : TestKit
         Assert.True(rope.RemoveLocker(other));
         Assert.True(rope.IsFree);
         Assert.Equal(expected, rope.SegmentForLocker(socket).lenght, 4);
+
+        // A hand on the second segment's piece goes after the first hand (the rope is drawn again when its end moves).
+        Assert.True(rope.AddLocker(grip));
+        handset.position += new Vector3(0, 0.001f, 0);
+        Frames(0.05f);
+        p = RopePoints(rope);
+        var next = new GameObject("Next").transform;
+        next.position = (p[2] + p[3]) / 2 + new Vector3(0, 0.01f, 0);
+        Assert.True(rope.AddLocker(next));
+        Assert.Equal(2, rope.SegmentIndexForLocker(next));
     }
 
     [Fact]

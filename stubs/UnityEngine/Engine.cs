@@ -384,6 +384,8 @@ namespace UnityEngine
         public static string dataPath { get { return Path.GetFullPath(EngineHost.DataPath); } }
         public static string persistentDataPath { get { return Path.GetFullPath(EngineHost.PersistentDataPath); } }
         public static NetworkReachability internetReachability { get { return EngineHost.Reachability; } }
+        // There is no editor here: scenes always run in play mode.
+        public static bool isPlaying { get { return true; } }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         public static void Quit()

@@ -76,9 +76,10 @@ namespace CALNELIA.Rope
                     Vector3.Dot(vertical.normalized, ab.normalized) > .99f) {
                     
                     minDistance = distance;
-                    // Divides by divisionsPerSegment to map a sampled point back to its rope
-                    // segment; the result is not exact once smoothing has inserted extra points.
-                    closestPoint = i / divisionsPerSegment;
+                    // Each segment holds divisionsPerSegment-1 pieces, so dividing by that maps a
+                    // piece back to its rope segment; the result is not exact once smoothing has
+                    // inserted extra points.
+                    closestPoint = i / (divisionsPerSegment - 1);
                 }
             }
             return closestPoint;
@@ -114,15 +115,14 @@ namespace CALNELIA.Rope
 
             // Each joint is swapped for smoothSegmentsAmount curve points, which shifts every
             // later joint by smoothSegmentsAmount-1. With 20 divisions and 3 smooth points, joint
-            // 1 is at 19 and joint 2 is at 39.
+            // 1 is at 19 and joint 2 is at 40.
             for (int i = 1; i < segments.Count - 1 && smoothSegmentsAmount > 1; i++) {
-                var centreIndex = i * (divisionsPerSegment - 1) + (i - 1)*(smoothSegmentsAmount-2);
+                var centreIndex = i * (divisionsPerSegment - 1) + (i - 1)*(smoothSegmentsAmount-1);
                 var list = SmoothIntersection(positions[centreIndex -1], positions[centreIndex], positions[centreIndex+1], smoothSegmentsAmount);
                 if (list != null) {
                     positions.RemoveAt(centreIndex);
-                    // Inserts in reverse at the same index so the points end up in forward order;
-                    // list[0] is skipped because the removed centre already took one slot.
-                    for (int j = list.Count -1 ; j > 0; j--) {
+                    // Inserts in reverse at the same index so the points end up in forward order.
+                    for (int j = list.Count -1 ; j >= 0; j--) {
                         positions.Insert(centreIndex, list[j]);
                     }
                 }

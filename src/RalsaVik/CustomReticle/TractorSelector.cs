@@ -22,11 +22,12 @@ namespace RalsaVik.CustomReticle
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            // OnClick is skipped only while dragging is still set.
+            // OnClick is skipped only while dragging is still set; the click after a drag clears it.
             if (!dragging && OnClick != null)
             {
                 OnClick.Invoke();
             }
+            dragging = false;
         }
 
         public void OnPointerDown(PointerEventData eventData)
@@ -53,9 +54,9 @@ namespace RalsaVik.CustomReticle
             }
             pointerDown = false;
 
+            // dragging stays set for the click that follows the release.
             if (dragging)
             {
-                dragging = false;
                 if (OnDragEnded != null)
                 {
                     OnDragEnded.Invoke();

@@ -22,14 +22,21 @@ namespace RalsaVik.InteractiveObjects
         [SerializeField]
         StereoImagePresenter presenter;
 
+        // The collection whose updates this book follows.
+        CardsCollection shown;
+
         public void SetCollection(CardsCollection collection, bool withDisplay)
         {
+            // Only the collection set last updates the book.
+            if (shown != null)
+            {
+                shown.OnCollectionUpdated -= UpdateVisuals;
+            }
+            shown = collection;
             if (collection != null)
             {
                 UpdateVisuals(collection);
-                // The handler is a lambda, so it can never be unsubscribed; each call adds another
-                // one.
-                collection.OnCollectionUpdated += cc => UpdateVisuals(cc);
+                collection.OnCollectionUpdated += UpdateVisuals;
 
                 if (withDisplay)
                 {
@@ -46,6 +53,14 @@ namespace RalsaVik.InteractiveObjects
             else
             {
                 UpdateVisuals(null);
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (shown != null)
+            {
+                shown.OnCollectionUpdated -= UpdateVisuals;
             }
         }
 

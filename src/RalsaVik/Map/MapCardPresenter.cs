@@ -40,13 +40,14 @@ namespace RalsaVik.Map {
         }
 
         protected void PresentCardTexture(DataRetrieving.CardMap card) {
-            // Until the map is Assigned, drawing waits for the card's next OnUpdated. The handler
-            // removes itself, so it draws only once.
+            // Until the map is Assigned, drawing waits for the card's next OnUpdated, and draws only
+            // if the card is still the active one. The handler removes itself, so it runs once.
             if ((card != null) && (card.Availability != DataRetrieving.ContentAvailability.Assigned)) {
                 Action<DataRetrieving.CardMap> handler = null;
                 handler = delegate (DataRetrieving.CardMap st) {
                     card.OnUpdated -= handler;
-                    AttachTextureAnimating(card.MapSlices, card.Displacement);
+                    if (card == activeCard)
+                        AttachTextureAnimating(card.MapSlices, card.Displacement);
                 };
                 card.OnUpdated += handler;
                 return;

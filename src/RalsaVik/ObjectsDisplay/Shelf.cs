@@ -42,14 +42,15 @@ namespace RalsaVik.ObjectsDisplay
 			}
 
 			// The book moves forward, is reparented, then turns and slides into its slot starting
-			// at 1 second, and finally moves back to depth 0.
+			// at 1 second, and finally moves back to depth 0. A book moved on meanwhile is not
+			// highlighted by this shelf.
 			DOTween.Sequence()
 				.Append(tr.DOLocalMoveZ(0.5f, 0.5f))
 				.AppendCallback(() => tr.SetParent(transform))
 				.Insert(1, tr.DOLocalRotateQuaternion(Quaternion.identity, ANIMATION_DURATION))
 				.Insert(1, tr.DOLocalMove(IndexToPosition(i) + (Vector3.forward * 0.5f), ANIMATION_DURATION))
 				.Append(tr.DOLocalMoveZ(0, 0.5f))
-				.OnComplete(()=> book.OnHighlighted += Highlight);
+				.OnComplete(()=> { if (elements.Contains(book)) book.OnHighlighted += Highlight; });
 		}
 
 		public void Remove(CardCollectionSKUInterface book)
@@ -74,6 +75,7 @@ namespace RalsaVik.ObjectsDisplay
 		}
 
 		public void Clear(){
+			elements.ForEach(book => { if (book != null) book.OnHighlighted -= Highlight; });
 			elements.Clear();
 		}
 

@@ -29,8 +29,12 @@ namespace RalsaVik.UI
 
     public override void OnPointerClick(PointerEventData eventData)
     {
-      Status = !Status;
-      UpdateCheckmark();
+      // Toggles only when the button itself takes the click.
+      if (isActiveAndEnabled && interactable)
+      {
+        Status = !Status;
+        UpdateCheckmark();
+      }
       base.OnPointerClick(eventData);
     }
 

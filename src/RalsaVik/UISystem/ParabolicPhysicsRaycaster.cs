@@ -155,16 +155,16 @@ namespace RalsaVik.UISystem
 
             for (int i = 0; i < numberOfHits; i++)
             {
-                // The reported position is the hit projected onto the straight pointer ray, even
-                // for parabolic hits, where it can lie away from the curve.
+                // The reported position is the hit projected onto the straight pointer ray; a
+                // parabolic hit, which lies away from that ray, reports its own point.
                 Vector3 difference = hits[i].point - pointerRay.ray.origin;
                 Vector3 localPosition = Vector3.Project(difference, pointerRay.ray.direction);
 
-                Vector3 worldPosition = localPosition + pointerRay.ray.origin;
+                Vector3 worldPosition = parabolicRay ? hits[i].point : localPosition + pointerRay.ray.origin;
 
-                // For parabolic hits, hit distance is measured from the start of the last curve
-                // segment, not from the ray origin.
-                float currentDistance = hits[i].distance + pointerRay.distanceFromStart;
+                // A parabolic hit's own distance is measured from the start of the last curve
+                // segment, so its distance from the ray origin is used instead.
+                float currentDistance = (parabolicRay ? difference.magnitude : hits[i].distance) + pointerRay.distanceFromStart;
 
                 // Checks that this point isn't behind the pointer origin.
                 // NOTE: Just checking currentDistance breaks when moving the pointer towards an object
@@ -237,6 +237,8 @@ namespace RalsaVik.UISystem
 
                 if (numberOfHits > 0)
                 {
+                    // Non-alloc casts leave the hits unsorted, so the nearest is put first.
+                    System.Array.Sort(hits, 0, numberOfHits, new HitComparer2());
                     // SphereCast reports Vector3.zero as the point for colliders already
                     // overlapping the start, so the sampled curve point is used instead.
                     Vector3 newPoint = hits[0].point;

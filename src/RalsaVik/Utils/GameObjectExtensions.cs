@@ -64,8 +64,9 @@ namespace RalsaVik.Utils {
             // Copied fields can be restricted with BindingFlags
             System.Reflection.PropertyInfo[] infos = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             foreach (var inf in infos) {
-                // Read-only properties are skipped because SetValue would throw on them.
-                if (inf.CanWrite) {
+                // Read-only properties are skipped because SetValue would throw on them; name and
+                // tag belong to the destination's game object, so they are not copied either.
+                if (inf.CanWrite && inf.Name != "name" && inf.Name != "tag") {
                     inf.SetValue(copy, inf.GetValue(original, null), null);
                 }
             }

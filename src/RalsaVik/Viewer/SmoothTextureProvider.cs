@@ -62,12 +62,13 @@ namespace RalsaVik.Viewer {
         }
 
         /// <summary>
-        /// Marks every entry free and then empties the list. The next request creates a new
-        /// texture.
+        /// Destroys the free entries, marks every entry free and then empties the list; textures
+        /// still in use stay with their holders. The next request creates a new texture.
         /// </summary>
         public void Unload() {
             if (renderTextures != null) {
                 foreach (var rt in renderTextures) {
+                    if (!rt.isUsed) Destroy(rt.texture);
                     rt.isUsed = false;
                 }
                 renderTextures.Clear();
