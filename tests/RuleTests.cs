@@ -210,6 +210,24 @@ public class RuleTests : TestKit
     [Fact]
     public void CardMedia_Load_CachesFromTheServerOrFails()
     {
+        // Loaded into memory from the server, media stay Assigned; a load asked for meanwhile is called back with
+        // the running one; a tile fetched only to the cache is Cached.
+        ScriptableObject.CreateInstance<SmoothTextureProvider>();
+        var light = new CardImage(Config("lighthouse.png"));
+        var voice = new CardAudio(Config("r.png", "railway.ogg"));
+        CardMapSlice tile = new Card(Config("harbour.png", lat: 50.37139, lon: -4.15009, zoom: 15)).Map.MapSlices[1];
+        int done = 0;
+        light.Load(true, i => done++);
+        light.Load(true, i => done++);
+        voice.Load(true, a => done++);
+        voice.Load(true, a => done++);
+        tile.Load(false, s => done++);
+        tile.Load(true, s => done++);
+        Assert.True(Until(() => done == 6));
+        Assert.Equal(ContentAvailability.Assigned, light.Availability);
+        Assert.Equal(ContentAvailability.Assigned, voice.Availability);
+        Assert.Equal(ContentAvailability.Cached, tile.Availability);
+
         var harbour = new Card(Config("harbour.png", "harbour.ogg", 50.37139, -4.15009, 15));
         var railway = new Card(Config("railway.png", lat: 46.55508, lon: 7.98157, zoom: 14));
         int reported = 0;
@@ -389,6 +407,17 @@ public class RuleTests : TestKit
         Assert.True(Until(() => ok == 2));
         Assert.Equal(new[] { "Lighthouse Point" }, Titles(fallback.Collection));
 
+        // A list from the server that does not parse counts as none: the cached one serves.
+        string api = Path.Combine(RunFolder, "web", "assets.example", "api", "10", "en");
+        Directory.CreateDirectory(api);
+        File.WriteAllText(Path.Combine(api, "harbours.json"), "<html>Busy</html>");
+        EngineHost.WebRoot = Path.Combine(RunFolder, "web");
+        int again = 0;
+        online.FetchCollectionData(() => again++, () => failed++);
+        Assert.True(Until(() => again == 1));
+        Assert.Equal(new[] { "Old Harbour", "Lighthouse Point" }, Titles(online.Collection));
+        EngineHost.WebRoot = WebRoot;
+
         // Offline: the cache only; nothing cached is a failure.
         EngineHost.Reachability = NetworkReachability.NotReachable;
         var offline = new CollectionFetcher("harbours", new CardsCollection("Old Harbours"));
@@ -412,6 +441,10 @@ public class RuleTests : TestKit
         complete.DownloadCards(counts.Add, () => ok++, e => error = e);
         Assert.Equal(5, ok);
         Assert.Equal(new[] { 0, 1 }, counts);
+        // Fetched again, the cards are counted afresh.
+        complete.FetchCollectionData(() => ok++, () => failed++);
+        Assert.True(Until(() => ok == 6));
+        Assert.Equal(1, complete.CachedCount);
     }
 
     [Fact]
@@ -444,7 +477,11 @@ public class RuleTests : TestKit
     {
         var first = new List<List<SKUDownloader>>();
         var second = new List<List<SKUDownloader>>();
+        // Offline with nothing cached there is no list; the caller waits for a later call to load it.
+        EngineHost.Reachability = NetworkReachability.NotReachable;
         SKUList.GetList(first.Add);
+        Frames(0.2f);
+        EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         SKUList.GetList(second.Add);
         Assert.Empty(first);
         Assert.True(Until(() => first.Count == 1));
@@ -469,6 +506,18 @@ public class RuleTests : TestKit
         Assert.True(Until(() => third.Count == 2));
         Assert.Single(first);
         Assert.Single(second);
+
+        // A cache clean also drops the callers still waiting: the menu it restarts asks again.
+        EngineHost.Reachability = NetworkReachability.NotReachable;
+        Cacher.CleanCache();
+        var waiting = new List<List<SKUDownloader>>();
+        SKUList.GetList(waiting.Add);
+        Frames(0.2f);
+        Cacher.CleanCache();
+        EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        SKUList.GetList(third.Add);
+        Assert.True(Until(() => third.Count == 3));
+        Assert.Empty(waiting);
     }
 
     [Fact]

@@ -100,6 +100,8 @@ namespace RalsaVik.DataRetrieving
 
         // Fetcher for audio loading
         Fetcher holderFecher;
+        // Loads asked for while a download runs; they are called back when it ends.
+        Action<CardAudio> waiting;
 
         public void Load(bool assigning, Action<CardAudio> OnProcessed)
         {
@@ -109,6 +111,10 @@ namespace RalsaVik.DataRetrieving
                     OnProcessed?.Invoke(this);
                     return;
             }
+
+             // This load's callback, then those of the loads asked for while it ran.
+             Action<CardAudio> processed = OnProcessed;
+             OnProcessed = a => { processed?.Invoke(a); Action<CardAudio> next = waiting; waiting = null; next?.Invoke(a); };
 
              // Get the Audio Downloader
              Fetcher.FetcherDelegate normalRequest = (UnityWebRequest request) =>
@@ -124,7 +130,8 @@ namespace RalsaVik.DataRetrieving
                  // written back over itself.
                  if (request.url == CachedURL) {
                      Cacher.WriteInCache(CachedFile, request.downloadHandler.data, false);
-                     this.Availability = ContentAvailability.Cached;
+                     // A clip just assigned stays Assigned.
+                     if (this.Availability != ContentAvailability.Assigned) this.Availability = ContentAvailability.Cached;
                  }
                 OnProcessed?.Invoke(this);
                  // When assigning, the request is kept alive because the clip came from its
@@ -140,11 +147,13 @@ namespace RalsaVik.DataRetrieving
                  OnProcessed?.Invoke(this);    
              };
  
-             // Already in memory: report at once. While Downloading, the call does nothing and
-             // OnProcessed is never invoked for it.
+             // Already in memory: report at once. While Downloading, the call is called back when
+             // the running download ends.
              if (this.Availability == ContentAvailability.Assigned) {
                  OnProcessed?.Invoke(this);
-             }  else if (this.Availability != ContentAvailability.Downloading) {
+             }  else if (this.Availability == ContentAvailability.Downloading) {
+                 waiting += processed;
+             }  else {
                  // A cached file is read locally, so the state stays as is rather than showing a
                  // download.
                  if (!IsCached()) {

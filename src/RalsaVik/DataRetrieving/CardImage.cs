@@ -224,6 +224,8 @@ namespace RalsaVik.DataRetrieving
 
         // Fetcher for texture loading
         Fetcher holderFecher;
+        // Loads asked for while a download runs; they are called back when it ends.
+        Action<CardImage> waiting;
 
         public void Load(bool assigning, Action<CardImage> OnProcessed){
 
@@ -233,6 +235,10 @@ namespace RalsaVik.DataRetrieving
                 OnProcessed?.Invoke(this);
                 return;
             }
+
+            // This load's callback, then those of the loads asked for while it ran.
+            Action<CardImage> processed = OnProcessed;
+            OnProcessed = i => { processed?.Invoke(i); Action<CardImage> next = waiting; waiting = null; next?.Invoke(i); };
 
             // Get the Texture Downloader
             Fetcher.FetcherDelegate normalRequest = (UnityWebRequest request) =>
@@ -248,7 +254,8 @@ namespace RalsaVik.DataRetrieving
                 // written back over itself.
                 if (request.url == CachedURL) {
                     Cacher.WriteInCache(CachedFile, request.downloadHandler.data, false);
-                    this.Availability = ContentAvailability.Cached;
+                    // Textures just assigned stay Assigned.
+                    if (this.Availability != ContentAvailability.Assigned) this.Availability = ContentAvailability.Cached;
                 }
                 OnProcessed?.Invoke(this);
                 // When only caching, the decoded texture is not kept, so it is destroyed along
@@ -265,11 +272,13 @@ namespace RalsaVik.DataRetrieving
                 OnProcessed?.Invoke(this);    
             };
 
-            // Already in memory: report at once. While Downloading, the call does nothing and
-            // OnProcessed is never invoked for it.
+            // Already in memory: report at once. While Downloading, the call is called back when
+            // the running download ends.
             if (this.Availability == ContentAvailability.Assigned) {
                 OnProcessed?.Invoke(this);
-            }  else if (this.Availability != ContentAvailability.Downloading) {
+            }  else if (this.Availability == ContentAvailability.Downloading) {
+                waiting += processed;
+            }  else {
                 if (!IsCached()) {
                     this.Availability = ContentAvailability.Downloading;
                 }

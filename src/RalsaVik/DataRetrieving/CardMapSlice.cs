@@ -97,14 +97,22 @@ namespace RalsaVik.DataRetrieving
             return 0;
         }
 
+        // Loads asked for while a download runs; they are called back when it ends.
+        Action<CardMapSlice> waiting;
+
         public void Load(bool assigning, Action<CardMapSlice> OnProcessed)
         {
-            // For cache-only loads an existing file is enough, so nothing is fetched.
+            // For cache-only loads an existing file is enough, so nothing is fetched; a texture
+            // already in memory stays Assigned.
             if (!assigning && IsCached()) {
-                this.Availability = ContentAvailability.Cached;
+                if (this.Availability != ContentAvailability.Assigned) this.Availability = ContentAvailability.Cached;
                 OnProcessed?.Invoke(this);
                 return;
             }
+
+            // This load's callback, then those of the loads asked for while it ran.
+            Action<CardMapSlice> processed = OnProcessed;
+            OnProcessed = s => { processed?.Invoke(s); Action<CardMapSlice> next = waiting; waiting = null; next?.Invoke(s); };
 
             // Get the Texture Downloader
             Fetcher.FetcherDelegate onSuccess = (UnityWebRequest request) =>
@@ -115,8 +123,12 @@ namespace RalsaVik.DataRetrieving
                 }
                 if (assigning) {
                     AssignTexture(request); 
+                } else {
+                    // Only the server download gets here without assigning; its file is cached.
+                    this.Availability = ContentAvailability.Cached;
                 }
                 OnProcessed?.Invoke(this);
+                request.Dispose();
             };
 
             Fetcher.FetcherDelegate onFailure = (UnityWebRequest request) =>
@@ -139,11 +151,13 @@ namespace RalsaVik.DataRetrieving
                 });
             };
 
-            // Already in memory: report at once. While Downloading, the call does nothing and
-            // OnProcessed is never invoked for it.
+            // Already in memory: report at once. While Downloading, the call is called back when
+            // the running download ends.
             if (this.Availability == ContentAvailability.Assigned) {
                  OnProcessed?.Invoke(this);
-            }  else if (this.Availability != ContentAvailability.Downloading) {
+            }  else if (this.Availability == ContentAvailability.Downloading) {
+                 waiting += processed;
+            }  else {
                 if (!IsCached()) {
                     this.Availability = ContentAvailability.Downloading;
                 }
@@ -202,6 +216,8 @@ namespace RalsaVik.DataRetrieving
             Texture2D tex = ((DownloadHandlerTexture) request.downloadHandler).texture;
             if(tex != null) {
                 FilteredTex = RalsaVik.Viewer.SmoothTextureProvider.Instance.SmoothTexture(tex);
+                // Only the smoothed copy is kept.
+                UnityEngine.Object.Destroy(tex);
                 this.Availability = ContentAvailability.Assigned;
                 if (OnUpdated != null) OnUpdated(this);
             } else {

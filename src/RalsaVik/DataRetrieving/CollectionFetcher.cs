@@ -77,12 +77,17 @@ namespace RalsaVik.DataRetrieving
             base.DownloadJSON(text =>
             {
                 // The server returns a bare array, which is wrapped as an Items object for
-                // JsonHelper. The wrapped form is what gets cached.
+                // JsonHelper. The wrapped form is what gets cached; text that does not parse counts
+                // as a failed download.
                 string json = "{ \"Items\" : " + text + " } ";
                 Card.jsonConfig[] collection = ParseJSON(json);
                 if (collection != null)
+                {
                     TrySaveInCache(json);
-                onSuccess(collection);
+                    onSuccess(collection);
+                }
+                else
+                    OnError();
             }, OnError);
         }
 
@@ -104,6 +109,8 @@ namespace RalsaVik.DataRetrieving
                 return;
 
             Collection.LoadCardsData(cardsData);
+            // Counted again from the new data.
+            CachedCount = 0;
             Collection.UpdateCardsContentState(card =>
             {
                 if (card.IsAvailable()) 

@@ -207,20 +207,23 @@ namespace RalsaVik.DataRetrieving
                 IsBusy = false;
                 if (failure != null)
                     failure(request);
+                // No failure handler keeps the request, so it is freed here, also after an Abort.
+                // A successful request is left to its handler, which may keep its data.
+                request.Dispose();
             }
             // Cleared so Progress returns 0 and Abort does nothing once finished.
             request = null;
         }
 
         /// <summary>
-        /// Abort downloading operation if busy.
+        /// Abort downloading operation if busy. The fetch then ends through its failure handler,
+        /// which frees the request.
         /// </summary>
         public void Abort()
         {
             if (request != null)
             {
                 request.Abort();
-                request.Dispose();
             }
         }
 

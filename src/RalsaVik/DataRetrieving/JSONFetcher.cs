@@ -45,6 +45,7 @@ namespace RalsaVik.DataRetrieving
 			if (Fetcher.CanConnect) {
 				Fetcher.Fetch (JSON_WEB, (r) => {
 					onSuccess (r.downloadHandler.text);
+					r.Dispose ();
 				}, 
 					(r) => { onFailure (); }, 
 					Fetcher.URIType.Web, Fetcher.ContentType.Generic
@@ -58,6 +59,7 @@ namespace RalsaVik.DataRetrieving
 		{
 			Fetcher.Fetch (JSON_LOCAL, (r) => {
 				onSuccess (r.downloadHandler.text);
+				r.Dispose ();
 			}, 
 				(r) => { onFailure (); }, 
 				Fetcher.URIType.LocalCache, Fetcher.ContentType.Generic

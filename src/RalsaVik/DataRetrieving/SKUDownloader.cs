@@ -79,7 +79,7 @@ namespace RalsaVik.DataRetrieving
         {
           OnDownloading(true);
         }
-        DownloadCards((int cardsCount) => UpdateProgress(this), () => { }, (string error) => { });
+        DownloadCards((int cardsCount) => UpdateProgress(this), () => { }, (string error) => { if (OnDownloading != null) OnDownloading(false); });
       }
       else if(!download && Collection.Downloading)
       {

@@ -19,6 +19,8 @@ namespace RalsaVik.DataRetrieving
       {
         isLoading = false;
         skuCollections.Clear();
+        // Callers still waiting belong to the load the clean replaced; the menu it restarts asks again.
+        OnLoadFinished = null;
       };
       Load();
     }
@@ -85,6 +87,11 @@ namespace RalsaVik.DataRetrieving
             OnLoadFinished(skuCollections);
           }
         });
+      }
+      else
+      {
+        // No list: waiting callers stay for the next load, which a later GetList starts.
+        isLoading = false;
       }
     }
 
