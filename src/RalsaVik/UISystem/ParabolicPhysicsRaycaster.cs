@@ -32,7 +32,7 @@ namespace RalsaVik.UISystem
         private static List<Vector3> _parabolicPoints = new List<Vector3>();
 
         //Comparer for the raycast calculated points
-        private HitComparer2 hitComparer = new HitComparer2();
+        private static HitComparer2 hitComparer = new HitComparer2();
 
         /// <summary>
         /// Comparer used to sort all the scene raycast objects
@@ -238,7 +238,7 @@ namespace RalsaVik.UISystem
                 if (numberOfHits > 0)
                 {
                     // Non-alloc casts leave the hits unsorted, so the nearest is put first.
-                    System.Array.Sort(hits, 0, numberOfHits, new HitComparer2());
+                    System.Array.Sort(hits, 0, numberOfHits, hitComparer);
                     // SphereCast reports Vector3.zero as the point for colliders already
                     // overlapping the start, so the sampled curve point is used instead.
                     Vector3 newPoint = hits[0].point;
