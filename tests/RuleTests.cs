@@ -325,7 +325,7 @@ public class RuleTests : TestKit
             Assert.Equal(expected, string.Concat(reach.Select(r => { EngineHost.Reachability = r; return Fetcher.CanConnect ? "+" : "-"; })));
         }
 
-        // The setting raises the combined value, and only when it changes.
+        // The setting raises the combined value, and only when that value changes: on Wi-Fi the setting raises nothing.
         var events = new List<bool>();
         Fetcher.OnCanConnectChanged += events.Add;
         EngineHost.Reachability = NetworkReachability.ReachableViaCarrierDataNetwork;
@@ -334,7 +334,7 @@ public class RuleTests : TestKit
         Fetcher.AllowDataNetwork = true;
         EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Fetcher.AllowDataNetwork = false;
-        Assert.Equal(new[] { false, true, true }, events);
+        Assert.Equal(new[] { false, true }, events);
 
         // One routine however often it is started, and each change reported once, the setting's own included:
         // a download the setting stopped resumes when it allows mobile data again. Stopped, the routine is quiet.
@@ -355,7 +355,7 @@ public class RuleTests : TestKit
         Fetcher.StopConnectionRoutine();
         EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Frames(1.2f, 0.2f);
-        Assert.Equal(new[] { true, false, true, false }, events);
+        Assert.Equal(new[] { false, true, false }, events);
     }
 
     [Fact]

@@ -32,11 +32,15 @@ namespace RalsaVik.DataRetrieving
 				if (_allowDataNetwork != value)
 				{
 					_allowDataNetwork = value;
-					// Sends the combined CanConnect value, not the new setting alone, and keeps it as
-					// the last one reported, so the checker routine does not report it again.
-					couldConnect = CanConnect;
-					if (OnCanConnectChanged != null)
-						OnCanConnectChanged(CanConnect);
+					// Sends the combined CanConnect value, not the new setting alone, only if it differs
+					// from the last one reported, and keeps it as that, so the checker routine does not
+					// report it again.
+					if (couldConnect != CanConnect)
+					{
+						couldConnect = CanConnect;
+						if (OnCanConnectChanged != null)
+							OnCanConnectChanged(CanConnect);
+					}
 				}
 			}
 		}
