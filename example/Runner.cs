@@ -130,7 +130,7 @@ public class Runner
         foreach (StereoImagePresenter p in presenters)
         {
             var image = (CardImage)SceneKit.Get(p, "activeCard");
-            output.WriteLine("  " + PathOf(p.transform) + ": " + (image == null ? "(none)" : image.con.title));
+            output.WriteLine("  " + PathOf(p.transform) + ": " + (image == null ? "(none)" : image.config.title));
         }
 
         var moving = Moving.Select(GameObject.Find).Where(g => g != null).ToList();

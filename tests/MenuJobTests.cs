@@ -112,7 +112,7 @@ public class MenuJobTests : TestKit
         Assert.True(Until(MenuReady, 3));
         Assert.Contains("Could not find tutorial!", Log.ToString());
         Assert.Null(CollectionsProvider.Instance[CollectionsProvider.TUTORIAL_KEY_CONT]);
-        Assert.Equal(new[] { "Welcome", "Next Card" }, CollectionsProvider.Instance[CollectionsProvider.TUTORIAL_KEY_GAZE].Cards.Select(c => c.con.title));
+        Assert.Equal(new[] { "Welcome", "Next Card" }, CollectionsProvider.Instance[CollectionsProvider.TUTORIAL_KEY_GAZE].Cards.Select(c => c.config.title));
         Assert.NotNull(Book("Old Harbours"));
 
         // With the full bundle both tutorials load.

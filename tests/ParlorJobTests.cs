@@ -23,7 +23,7 @@ public class ParlorJobTests : TestKit
     static Material Mat(string name) { return T(name).GetComponent<Renderer>().material; }
     static void Near(Vector3 expected, Vector3 actual, float tolerance = 2e-3f) { Assert.True(Vector3.Distance(expected, actual) < tolerance, expected + " != " + actual); }
     static Vector3 V(float x, float y, float z) { return new Vector3(x, y, z); }
-    static string Shows(string presenter) { return ((CardImage)SceneKit.Get(T(presenter).GetComponent<StereoImagePresenter>(), "activeCard"))?.con.title; }
+    static string Shows(string presenter) { return ((CardImage)SceneKit.Get(T(presenter).GetComponent<StereoImagePresenter>(), "activeCard"))?.config.title; }
     int Count(string line) { return Log.ToString().Split('\n').Count(l => l.Contains(line)); }
 
     public override void Dispose()
@@ -75,7 +75,7 @@ public class ParlorJobTests : TestKit
     public void P1_Intro(bool controller)
     {
         Enter(intro: true, controller: controller);
-        Assert.EndsWith(controller ? "tut_cont1.png" : "tut_gaze1.png", Scope.ActiveCard.con.imgLink);
+        Assert.EndsWith(controller ? "tut_cont1.png" : "tut_gaze1.png", Scope.ActiveCard.config.imgLink);
         Assert.Equal("Welcome", Title);
         Assert.Null(Find("DeskCard"));
         Assert.Null(Find("DeskBook"));

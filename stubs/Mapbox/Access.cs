@@ -8,12 +8,6 @@ using Mapbox.Platform;
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace Mapbox.Json
-{
-    // Only named by a using directive in src/.
-    internal static class JsonNamespace { }
-}
-
 namespace Mapbox.Platform
 {
     public class Response

@@ -12,7 +12,7 @@ namespace RalsaVik.DataRetrieving
         public CardAudio Narration { get; private set; }
         public CardMap Map { get; private set; }
 
-        public jsonConfig con;
+        public jsonConfig config;
 
         [Serializable]
         public class jsonConfig
@@ -52,14 +52,14 @@ namespace RalsaVik.DataRetrieving
 
         public Card(jsonConfig c)
         {
-            this.con = c;
+            this.config = c;
             this.StereoImage = new CardImage(c);
             // A coordinate of exactly 0 on either axis counts as "no map", so a card on the
             // equator or the prime meridian gets no map.
             if (c.mapLat != 0 && c.mapLong != 0) {
                 this.Map = new CardMap(c);
             }
-            // The audioLink getter reads con, which is already set above, so this check sees the
+            // The audioLink getter reads config, which is already set above, so this check sees the
             // config value.
             if (this.audioLink != null) {
                 this.Narration = new CardAudio(c);
@@ -70,14 +70,14 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.mfr;
+                return config.mfr;
             }
         }
         public int mfrId
         {
             get
             {
-                return con.mfrId;
+                return config.mfrId;
             }
         }
 
@@ -85,7 +85,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.mapLink;
+                return config.mapLink;
             }
         }
 
@@ -93,7 +93,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.wikiLink;
+                return config.wikiLink;
             }
         }
 
@@ -101,7 +101,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.audioLink;
+                return config.audioLink;
             }
         }
 
@@ -109,7 +109,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.title;
+                return config.title;
             }
         }
 
@@ -117,14 +117,14 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.xOff;
+                return config.xOff;
             }
         }
         public float yOff
         {
             get
             {
-                return con.yOff;
+                return config.yOff;
             }
         }
 

@@ -89,8 +89,8 @@ namespace RalsaVik.DataRetrieving
 
         public float Progress()
         {
-            if (this.Availability == ContentAvailability.Downloading && holderFecher != null) {
-                return holderFecher.Progress;
+            if (this.Availability == ContentAvailability.Downloading && holderFetcher != null) {
+                return holderFetcher.Progress;
             }
             if (this.Availability == ContentAvailability.Cached || this.Availability == ContentAvailability.Assigned) {
                 return 1;
@@ -99,7 +99,7 @@ namespace RalsaVik.DataRetrieving
         }
 
         // Fetcher for audio loading
-        Fetcher holderFecher;
+        Fetcher holderFetcher;
         // Loads asked for while a download runs; they are called back when it ends.
         Action<CardAudio> waiting;
 
@@ -159,7 +159,7 @@ namespace RalsaVik.DataRetrieving
                  if (!IsCached()) {
                      this.Availability = ContentAvailability.Downloading;
                  }
-                 this.holderFecher = Fetcher.FetchLocalFirst(CachedURL, CachedFile, normalRequest, errorRequest, Fetcher.ContentType.AudioClip);
+                 this.holderFetcher = Fetcher.FetchLocalFirst(CachedURL, CachedFile, normalRequest, errorRequest, Fetcher.ContentType.AudioClip);
              }           
         }
 
@@ -182,8 +182,8 @@ namespace RalsaVik.DataRetrieving
 
         public void Unload()
         {
-            if (this.holderFecher != null) {
-                this.holderFecher.Abort();
+            if (this.holderFetcher != null) {
+                this.holderFetcher.Abort();
             }
             if (this.Clip != null) {              
                 UnityEngine.Object.Destroy(this.Clip);

@@ -11,7 +11,7 @@ namespace RalsaVik.DataRetrieving
     /// </summary>
     public class CardImage
     {
-        public Card.jsonConfig con;
+        public Card.jsonConfig config;
 
         // Availability
         public ContentAvailability Availability { get; private set; }
@@ -27,7 +27,7 @@ namespace RalsaVik.DataRetrieving
 
         public CardImage(Card.jsonConfig c)
         {
-            this.con = c;
+            this.config = c;
             this.URI = new Uri(c.imgLink);
             this.FileName = Path.GetFileName(this.URI.LocalPath);
             // File name without its extension, e.g. "abc123.jpg" gives "abc123".
@@ -39,35 +39,35 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.uv_FLB;
+                return config.uv_FLB;
             }
         }
         public float frontRightBorder
         {
             get
             {
-                return con.uv_FRB;
+                return config.uv_FRB;
             }
         }
         public float frontTopBorder
         {
             get
             {
-                return con.uv_FTB;
+                return config.uv_FTB;
             }
         }
         public float frontBottomBorder
         {
             get
             {
-                return con.uv_FBB;
+                return config.uv_FBB;
             }
         }
         public float frontLeftCenter
         {
             get
             {
-                return con.uv_FLC;
+                return config.uv_FLC;
             }
         }
 
@@ -75,7 +75,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.uv_FRC;
+                return config.uv_FRC;
             }
         }
 
@@ -83,28 +83,28 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.uv_BT;
+                return config.uv_BT;
             }
         }
         public float backBottom
         {
             get
             {
-                return con.uv_BB;
+                return config.uv_BB;
             }
         }
         public float backLeft
         {
             get
             {
-                return con.uv_BL;
+                return config.uv_BL;
             }
         }
         public float backRight
         {
             get
             {
-                return con.uv_BR;
+                return config.uv_BR;
             }
         }
 
@@ -112,28 +112,28 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.uv_FT;
+                return config.uv_FT;
             }
         }
         public float frontBottom
         {
             get
             {
-                return con.uv_FB;
+                return config.uv_FB;
             }
         }
         public float frontLeft
         {
             get
             {
-                return con.uv_FL;
+                return config.uv_FL;
             }
         }
         public float frontRight
         {
             get
             {
-                return con.uv_FR;
+                return config.uv_FR;
             }
         }
 
@@ -141,7 +141,7 @@ namespace RalsaVik.DataRetrieving
         {
             get
             {
-                return con.crisp;
+                return config.crisp;
             }
         }
 
@@ -213,8 +213,8 @@ namespace RalsaVik.DataRetrieving
 
         public float Progress()
         {
-            if (this.Availability == ContentAvailability.Downloading && holderFecher != null) {
-                return holderFecher.Progress;
+            if (this.Availability == ContentAvailability.Downloading && holderFetcher != null) {
+                return holderFetcher.Progress;
             }
             if (this.Availability == ContentAvailability.Cached || this.Availability == ContentAvailability.Assigned) {
                 return 1;
@@ -223,7 +223,7 @@ namespace RalsaVik.DataRetrieving
         }
 
         // Fetcher for texture loading
-        Fetcher holderFecher;
+        Fetcher holderFetcher;
         // Loads asked for while a download runs; they are called back when it ends.
         Action<CardImage> waiting;
 
@@ -282,7 +282,7 @@ namespace RalsaVik.DataRetrieving
                 if (!IsCached()) {
                     this.Availability = ContentAvailability.Downloading;
                 }
-                this.holderFecher = Fetcher.FetchLocalFirst(CachedURL, CachedFile, normalRequest, errorRequest, Fetcher.ContentType.Texture);
+                this.holderFetcher = Fetcher.FetchLocalFirst(CachedURL, CachedFile, normalRequest, errorRequest, Fetcher.ContentType.Texture);
             }           
         }
 
@@ -310,8 +310,8 @@ namespace RalsaVik.DataRetrieving
             if (this._protected) {
                 return;
             }
-            if (this.holderFecher != null) {
-                this.holderFecher.Abort();
+            if (this.holderFetcher != null) {
+                this.holderFetcher.Abort();
             }
 
             if (this.RawTex != null) {              

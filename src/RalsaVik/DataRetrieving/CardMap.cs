@@ -27,13 +27,13 @@ namespace RalsaVik.DataRetrieving
         public ContentAvailability Availability {
             get {
                 // The state of the whole map is the lowest state among the slices, by enum order.
-                ContentAvailability avAvailability = ContentAvailability.Assigned; 
+                ContentAvailability lowestAvailability = ContentAvailability.Assigned; 
                 for(int i= 0; i< 4; i++){
-                    if (avAvailability > MapSlices[i].Availability) {
-                        avAvailability = MapSlices[i].Availability;
+                    if (lowestAvailability > MapSlices[i].Availability) {
+                        lowestAvailability = MapSlices[i].Availability;
                     }
                 }
-                return avAvailability;
+                return lowestAvailability;
             }
         }
 
@@ -42,7 +42,7 @@ namespace RalsaVik.DataRetrieving
 
         public Action<CardMap> OnUpdated;
 
-        private void CheckUpdated(CardMapSlice obj) {
+        private void CheckUpdated(CardMapSlice slice) {
             // Raised only when all 4 slices are in memory, not on each slice update.
             if (this.Availability == ContentAvailability.Assigned) {
                 OnUpdated?.Invoke(this);

@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 
-using Mapbox.Json;
-
 namespace RalsaVik.DataRetrieving
 {
     public class CollectionFetcher : JSONFetcher

@@ -119,7 +119,7 @@ namespace RalsaVik.DataRetrieving
 		private Fetcher(string url, FetcherDelegate success, FetcherDelegate failure, URIType type, ContentType contentType = ContentType.Generic)
         {
             url = FormatURI(url, type);
-            CoroutineRunner.Instance.StartCoroutine(AsynFetch(url, success, failure, contentType));
+            CoroutineRunner.Instance.StartCoroutine(AsyncFetch(url, success, failure, contentType));
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace RalsaVik.DataRetrieving
             return new Fetcher(url, success, failure, type, contentType);
         }
             
-        IEnumerator AsynFetch(string url, FetcherDelegate success, FetcherDelegate failure, ContentType contentType)
+        IEnumerator AsyncFetch(string url, FetcherDelegate success, FetcherDelegate failure, ContentType contentType)
         {
             IsBusy = true;
             HUD.Log("Fetcher:Fetch looking for " + url, false);
@@ -239,7 +239,7 @@ namespace RalsaVik.DataRetrieving
 		public static string FormatURI(string uri, URIType type)
         {
             if (type == URIType.LocalCache)
-                return "file://" + Cacher.LOCAL_CACHE + uri;
+                return Cacher.LOCAL_PREFIX + Cacher.LOCAL_CACHE + uri;
             if (type == URIType.LocalStreamingAssets)
                 return Cacher.STREAMINGASSETS_PREFIX + uri;
             return uri; // web

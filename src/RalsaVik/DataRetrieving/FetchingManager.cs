@@ -200,10 +200,10 @@ namespace RalsaVik.DataRetrieving
             Fetcher.AllowDataNetwork = !sender.Status;
         }
 
-        void LaunchCollection(CardsCollection obj)
+        void LaunchCollection(CardsCollection collection)
         {
-            CollectionsProvider.Instance.selectedCollection = obj;
-            StartCoroutine(GoToParlorSequence(obj));
+            CollectionsProvider.Instance.selectedCollection = collection;
+            StartCoroutine(GoToParlorSequence(collection));
             // Stopped before leaving the menu. The menu's Start restarts it on return.
             Fetcher.StopConnectionRoutine();
         }
@@ -237,12 +237,11 @@ namespace RalsaVik.DataRetrieving
         IEnumerator AsyncTransition(AsyncOperation loadOperation)
         {
             loadOperation.allowSceneActivation = false;
-            AsyncOperation asyncLoad = loadOperation;
-            asyncLoad.priority = 0;
+            loadOperation.priority = 0;
             
             // With allowSceneActivation false, progress stops at 0.9, so that value means loaded
             // and waiting to activate.
-            while (asyncLoad.progress < .9f || !activateNextSceneSignal)
+            while (loadOperation.progress < .9f || !activateNextSceneSignal)
             {
                 yield return null;
             }

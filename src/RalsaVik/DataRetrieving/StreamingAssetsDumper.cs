@@ -75,10 +75,10 @@ namespace RalsaVik.DataRetrieving
 
 			HUD.Log ("StreamingAssetsDumper:Fetch looking for " + url, false);
 
-			CoroutineRunner.Instance.StartCoroutine (AsynFetch (url, success, failure));
+			CoroutineRunner.Instance.StartCoroutine (AsyncFetch (url, success, failure));
 		} // Fetch
 
-		private IEnumerator AsynFetch (string url, WWWDelegate success, WWWDelegate failure)
+		private IEnumerator AsyncFetch (string url, WWWDelegate success, WWWDelegate failure)
 		{
 			WWW request = new WWW (url);
 
@@ -92,6 +92,6 @@ namespace RalsaVik.DataRetrieving
 				if (failure != null)
 					failure (request);
 			}
-		} // AsynFetch
+		} // AsyncFetch
 	} // class StreamingAssetsDumper
 } // namespace
