@@ -61,12 +61,12 @@ namespace RalsaVik.InteractiveObjects
         {
             if (laser.TrackedObject!= null && laser.TrackedObject.target == transform)
             {
-                Vector3 controllerForward = Vector3.ProjectOnPlane(controller.position + controller.forward * distanceFactor, Vector3.up);
+                Vector3 targetPosition = Vector3.ProjectOnPlane(controller.position + controller.forward * distanceFactor, Vector3.up);
                 // Height is a quarter of the way from eye height to the desk anchor. For example,
                 // camera 1.6 and desk 0.8 give 1.4.
-                controllerForward.y = Mathf.Lerp(m_camera.transform.position.y, zoomer.deskAnchor.position.y, 0.25f);
+                targetPosition.y = Mathf.Lerp(m_camera.transform.position.y, zoomer.deskAnchor.position.y, 0.25f);
 
-                Vector3 cameraDirection = Vector3.ProjectOnPlane(controllerForward - m_camera.transform.parent.position, Vector3.up).normalized;
+                Vector3 cameraDirection = Vector3.ProjectOnPlane(targetPosition - m_camera.transform.parent.position, Vector3.up).normalized;
                 Vector3 cameraRight = Vector3.Cross(Vector3.up, cameraDirection).normalized;
 
                 // Twisting the controller around the vertical yaws the card by the same signed
@@ -75,7 +75,7 @@ namespace RalsaVik.InteractiveObjects
                 // Eases toward the target each frame. At moveSpeed 5 and 90 fps, it covers about
                 // 5.6% of the gap per frame. If the factor exceeds 1, Lerp clamps it and the card
                 // snaps.
-                transform.position = Vector3.Lerp(transform.position, controllerForward, Time.deltaTime * moveSpeed);
+                transform.position = Vector3.Lerp(transform.position, targetPosition, Time.deltaTime * moveSpeed);
                 transform.rotation = Quaternion.Lerp(transform.rotation, ForwardRotation(desiredRotationAdjustment * rotationFactor), Time.deltaTime * moveSpeed);
                 
             }
@@ -85,8 +85,8 @@ namespace RalsaVik.InteractiveObjects
         {
             // Uses the camera's parent position as the reference. The card faces along
             // camera-to-card, then yaws by the offset.
-            Vector3 vectorToCamera = (transform.position - m_camera.transform.parent.position).normalized;
-            return Quaternion.LookRotation(vectorToCamera, Vector3.up) * Quaternion.Euler(0, -angleOffset, 0);
+            Vector3 directionFromCamera = (transform.position - m_camera.transform.parent.position).normalized;
+            return Quaternion.LookRotation(directionFromCamera, Vector3.up) * Quaternion.Euler(0, -angleOffset, 0);
         }
     }
 }

@@ -156,7 +156,7 @@ namespace RalsaVik.InteractiveObjects
         /// </summary>
         public void NextAction()
         {
-            string state = "Uninitialized!";;
+            string state = "Uninitialized!";
 
             switch (currentStatus)
             {

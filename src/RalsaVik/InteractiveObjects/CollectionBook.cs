@@ -40,13 +40,13 @@ namespace RalsaVik.InteractiveObjects
 
                 if (withDisplay)
                 {
-                    var visualableCard = collection.Cards.Find(c => c.IsAvailable());
-                    if (visualableCard != null)
+                    var availableCard = collection.Cards.Find(c => c.IsAvailable());
+                    if (availableCard != null)
                     {
                         // Protect is called before the async load, and the card is shown only from
                         // the load callback.
-                        visualableCard.StereoImage.Protect();
-                        visualableCard.Load(true, c => PresentCard(c));
+                        availableCard.StereoImage.Protect();
+                        availableCard.Load(true, c => PresentCard(c));
                     }
                 }
             }
@@ -109,10 +109,10 @@ namespace RalsaVik.InteractiveObjects
 
         private void UpdateCounter(int current, int total)
         {
-            foreach (var titleDisplay in counterDisplays)
+            foreach (var counterDisplay in counterDisplays)
             {
                 // With nothing available the counter is blanked instead of showing "0/N".
-                titleDisplay.text = current > 0 ? string.Format("{0}/{1}", current, total) : string.Empty;
+                counterDisplay.text = current > 0 ? string.Format("{0}/{1}", current, total) : string.Empty;
             }
         }
         

@@ -61,8 +61,8 @@ namespace RalsaVik.InteractiveObjects
             {
                 // Example: with a baseline of 1, sensitivity 0.01 and a 20 degree turn, the
                 // distance becomes 1.2.
-                float angle = initialStereoscopeDistance + (AngleToHandle() - initialAngle) * angleSensitivity;
-                stereoscope.AdjustDistance(angle);
+                float distance = initialStereoscopeDistance + (AngleToHandle() - initialAngle) * angleSensitivity;
+                stereoscope.AdjustDistance(distance);
             }
         }
 

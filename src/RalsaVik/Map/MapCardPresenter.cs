@@ -44,7 +44,7 @@ namespace RalsaVik.Map {
             // if the card is still the active one. The handler removes itself, so it runs once.
             if ((card != null) && (card.Availability != DataRetrieving.ContentAvailability.Assigned)) {
                 Action<DataRetrieving.CardMap> handler = null;
-                handler = delegate (DataRetrieving.CardMap st) {
+                handler = delegate (DataRetrieving.CardMap updated) {
                     card.OnUpdated -= handler;
                     if (card == activeCard)
                         AttachTextureAnimating(card.MapSlices, card.Displacement);

@@ -121,9 +121,9 @@ namespace RalsaVik.ObjectDisplay
             // Declared before assignment so the lambda can unsubscribe itself after the first
             // qualifying bring-to-view.
             StereoDisplay.StereoDisplayBoolDelegate SkipOne = null;
-            SkipOne = b =>
+            SkipOne = brought =>
             {
-                if (b && stereoViewer.canAdvance)
+                if (brought && stereoViewer.canAdvance)
                 {
                     stereoViewer.OnBringToView -= SkipOne;
                     ViewerClicked();

@@ -64,13 +64,13 @@ namespace RalsaVik.ObjectsDisplay
 			}
 		}
 
-		void Highlight(CardCollectionSKUInterface obj, CardsCollection col, bool highlighted)
+		void Highlight(CardCollectionSKUInterface book, CardsCollection collection, bool highlighted)
 		{
-			var tr = obj.transform;
+			var tr = book.transform;
 			tr.DOLocalMoveZ(highlighted ? 0.05f : 0, 0.25f);
 			if (highlighted)
-				title.text = col.Title;
-			else if (title.text == col.Title)
+				title.text = collection.Title;
+			else if (title.text == collection.Title)
 				title.text = defaultTitle;
 		}
 

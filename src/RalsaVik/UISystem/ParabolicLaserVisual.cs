@@ -22,10 +22,10 @@ namespace RalsaVik.UISystem
             /// </summary>
             public bool bezier;
 
-            public TrackableObject(Transform t, bool b)
+            public TrackableObject(Transform target, bool bezier)
             {
-                target = t;
-                bezier = b;
+                this.target = target;
+                this.bezier = bezier;
             }
         }
 
@@ -76,14 +76,14 @@ namespace RalsaVik.UISystem
 
             reticle.enabled = true;
 
-            GvrPointerInputModule pointer = EventSystem.current.currentInputModule as GvrPointerInputModule;
-            if (pointer == null)
+            GvrPointerInputModule inputModule = EventSystem.current.currentInputModule as GvrPointerInputModule;
+            if (inputModule == null)
             {
                 return;
             }
 
             // Check to see if the user is pointing at something.
-            var points2 = ParabolicPhysicsRaycaster.ParabolicPoints;
+            var parabolicPoints = ParabolicPhysicsRaycaster.ParabolicPoints;
             if (controller != null)
             {
                 Vector3 worldReticlePosition = transform.position;
@@ -93,8 +93,8 @@ namespace RalsaVik.UISystem
                 Laser.useWorldSpace = true;
                 // Uses the raycaster's shared world-space list, so the beam ends where the
                 // parabola stopped.
-                Laser.positionCount = points2.Count;
-                Laser.SetPositions(points2.ToArray());
+                Laser.positionCount = parabolicPoints.Count;
+                Laser.SetPositions(parabolicPoints.ToArray());
             }
         }
 

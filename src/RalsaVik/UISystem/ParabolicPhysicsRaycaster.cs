@@ -32,12 +32,12 @@ namespace RalsaVik.UISystem
         private static List<Vector3> _parabolicPoints = new List<Vector3>();
 
         //Comparer for the raycast calculated points
-        private static HitComparer2 hitComparer = new HitComparer2();
+        private static HitComparer hitComparer = new HitComparer();
 
         /// <summary>
         /// Comparer used to sort all the scene raycast objects
         /// </summary>
-        private class HitComparer2 : IComparer<RaycastHit>
+        private class HitComparer : IComparer<RaycastHit>
         {
             public int Compare(RaycastHit lhs, RaycastHit rhs)
             {
@@ -213,15 +213,15 @@ namespace RalsaVik.UISystem
             outPts.Add(p0);
 
             var lastPoint = p0;
-            float slen = 0f;
+            float t = 0f;
 
             for (int i = 0; i < points; i++)
             {
                 // Dividing the arc step by the current speed gives a time step; at speed 2, a 0.1
                 // m step advances t by 0.05.
-                slen += dist / ParabolicCurveDeriv(v0, a, slen).magnitude;
+                t += dist / ParabolicCurveDeriv(v0, a, t).magnitude;
 
-                var pt = ParabolicCurve(p0, v0, a, slen);
+                var pt = ParabolicCurve(p0, v0, a, t);
                 
                 var numberOfHits = 0;
                 if (radious > 0.0f)

@@ -62,12 +62,12 @@ namespace RalsaVik.Utils {
             System.Type type = original.GetType();
             Component copy = destination.AddComponent(type);
             // Copied fields can be restricted with BindingFlags
-            System.Reflection.PropertyInfo[] infos = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
-            foreach (var inf in infos) {
+            System.Reflection.PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (var property in properties) {
                 // Read-only properties are skipped because SetValue would throw on them; name and
                 // tag belong to the destination's game object, so they are not copied either.
-                if (inf.CanWrite && inf.Name != "name" && inf.Name != "tag") {
-                    inf.SetValue(copy, inf.GetValue(original, null), null);
+                if (property.CanWrite && property.Name != "name" && property.Name != "tag") {
+                    property.SetValue(copy, property.GetValue(original, null), null);
                 }
             }
             // Public instance fields are copied after the properties. Non-public fields, including

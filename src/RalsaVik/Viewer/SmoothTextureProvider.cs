@@ -81,9 +81,9 @@ namespace RalsaVik.Viewer {
             }
             if (renderTextures != null) {
                 // Textures that did not come from this pool are ignored.
-                var b = renderTextures.Find(kvp => { return kvp.texture == tex; });
-                if (b != null) {
-                    b.isUsed = false;
+                var cached = renderTextures.Find(entry => { return entry.texture == tex; });
+                if (cached != null) {
+                    cached.isUsed = false;
                 }
             }
         }
@@ -102,13 +102,13 @@ namespace RalsaVik.Viewer {
         }
 
         RenderTexture ReusableTexture() {
-            var tex = renderTextures.Find(kvp => { return !kvp.isUsed; });
-            if (tex == null) {
-                tex = new CachedRenderTexture(GenerateSmoothTexture());
-                renderTextures.Add(tex);
+            var cached = renderTextures.Find(entry => { return !entry.isUsed; });
+            if (cached == null) {
+                cached = new CachedRenderTexture(GenerateSmoothTexture());
+                renderTextures.Add(cached);
             }
-            tex.isUsed = true;
-            return tex.texture;
+            cached.isUsed = true;
+            return cached.texture;
         }
     }
 

@@ -11,9 +11,9 @@ namespace RalsaVik.Viewer {
             Texture desiredTex = DesiredTexture(card);
 
             //Check if the sent texture is the same
-            bool useFx = card == null ? previousSha == string.Empty : false;
+            bool sameTexture = card == null ? previousSha == string.Empty : false;
             if (card != null) {
-                useFx = card.Sha == previousSha;
+                sameTexture = card.Sha == previousSha;
                 previousSha = card.Sha;
             } else {
                 previousSha = string.Empty;
@@ -26,7 +26,7 @@ namespace RalsaVik.Viewer {
                 seq.Kill();
             }
 
-            if (useFx) {
+            if (sameTexture) {
                 imageMaterial.color = Color.white;
                 imageMaterial.mainTexture = desiredTex;
                 return;

@@ -90,8 +90,8 @@ namespace RalsaVik.Viewer {
             // by Sha. The handler removes itself after that single update.
             if ((card != null) && (card.Availability != DataRetrieving.ContentAvailability.Assigned)) {
                 Action<DataRetrieving.CardImage> handler = null;
-                handler = delegate (DataRetrieving.CardImage st) {
-                    if (st.Sha == activeCard.Sha) {
+                handler = delegate (DataRetrieving.CardImage updated) {
+                    if (updated.Sha == activeCard.Sha) {
                         DrawTexture(card);
                     }
                     card.OnUpdated -= handler;
