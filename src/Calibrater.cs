@@ -176,10 +176,10 @@ public class Calibrater : InteractableButton
                 break;
             case modes.preConfigDistance:
             case modes.preConfigOffset:
-                var delay = writeStartTime + startDelay;
+                var revealStart = writeStartTime + startDelay;
                 // Nothing shows until startDelay has passed; after that the text grows linearly
                 // over duration seconds, clamped so Substring stays in range.
-                float percent = Mathf.Clamp((Time.time-delay) / duration, 0, 1);
+                float percent = Mathf.Clamp((Time.time-revealStart) / duration, 0, 1);
                 int stopAt = Mathf.FloorToInt(percent * goalText.Length);
                 if (tm != null)
                     tm.text = goalText.Substring(0, stopAt);

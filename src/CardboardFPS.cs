@@ -16,8 +16,6 @@ public class CardboardFPS : MonoBehaviour {
     float blend = Time.deltaTime / (.5f + Time.deltaTime);
     float currentFps = 1 / Time.deltaTime;
     fps = Mathf.Lerp(fps, currentFps, blend);
-    string texttoShow = Mathf.RoundToInt(fps) + "fps";
-
-    textField.text = texttoShow;
+    textField.text = Mathf.RoundToInt(fps) + "fps";
   }
 }

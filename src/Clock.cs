@@ -25,7 +25,7 @@ public class Clock : MonoBehaviour
         }
 
         var now = System.DateTime.Now;        
-        minute = Mathf.FloorToInt(now.Minute);
+        minute = now.Minute;
         UpdateClock(now);
     }
 
@@ -33,12 +33,12 @@ public class Clock : MonoBehaviour
     {
         var now = System.DateTime.Now;
         // Only update once every minute, reducing cpu work
-        if (minute == Mathf.FloorToInt(now.Minute))
+        if (minute == now.Minute)
         {
             return;
         }
         // else update the clock
-        minute = Mathf.FloorToInt(now.Minute);
+        minute = now.Minute;
         UpdateClock(now);
     }
 

@@ -48,8 +48,8 @@ public class Colorizer : MonoBehaviour
             material.SetColor("_TintColor", color);
         }
         // Only the first Light in the hierarchy is tinted.
-        var lights = effect.GetComponentInChildren<Light>();
-        if (lights != null)
-            lights.color = color;
+        var light = effect.GetComponentInChildren<Light>();
+        if (light != null)
+            light.color = color;
     }
 }

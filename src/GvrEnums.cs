@@ -37,7 +37,7 @@ public enum GvrControllerBatteryLevel {
 public enum GvrErrorType {
     None = 0,
     ControllerCreateFailed = 2,
-    NoFrameAavilable = 3,
+    NoFrameAvailable = 3,
     NoEventAvailable = 1000000,
     NoPropertyAvailable = 1000001
 }

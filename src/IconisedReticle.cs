@@ -224,11 +224,11 @@ public class IconisedReticle : GvrBasePointer
             ReticleInnerAngle = RETICLE_GROWTH_ANGLE;
             // Interactive targets get a ring from 1.5° to 2.0°. Non-interactive ones return to the
             // minimum.
-            ReticleOuterAngle = RETICLE_GROWTH_ANGLE + 0.5f;
+            ReticleOuterAngle = RETICLE_GROWTH_ANGLE + RETICLE_MIN_OUTER_ANGLE;
         }
         else
         {
-            ReticleInnerAngle = 0.0f;
+            ReticleInnerAngle = RETICLE_MIN_INNER_ANGLE;
             ReticleOuterAngle = RETICLE_MIN_OUTER_ANGLE;
         }
 

@@ -38,11 +38,11 @@ public class PlatformSpecificComponents : MonoBehaviour
 
     void RemoveObjects(IEnumerable<Component> objects)
     {
-        foreach (var obj in objects)
+        foreach (var component in objects)
         {
             // Destroy takes effect at the end of the frame, so the components are still present
             // during this Awake.
-            Destroy(obj);
+            Destroy(component);
         }
     }
 }

@@ -45,14 +45,14 @@ public class ScreenFade : MonoBehaviour
 		}
 	}
 
-	public void StartFade(float fadeColor, float duration = 1)
+	public void StartFade(float targetAlpha, float duration = 1)
 	{
 		// The quad stays shown while the fade runs and while dimmed, and is hidden once a fade back
 		// to 0 has finished.
 		DOTween.Sequence()
-			.AppendCallback(() => StartCoroutine(FadeTo(fadeColor, duration)))
+			.AppendCallback(() => StartCoroutine(FadeTo(targetAlpha, duration)))
 			.AppendInterval(duration)
-			.AppendCallback(() => FadeEnabled(fadeColor > 0));
+			.AppendCallback(() => FadeEnabled(targetAlpha > 0));
 	}
 
 	public void FadeInOut(float duration, float delay)

@@ -249,7 +249,7 @@ public class StereoDisplay : InteractableObject, IBackable
     }
 
     // The start index is wrapped too, so a reload at index 0 starts from the last card.
-    int searchIndex = (int) Mathf.Repeat(currentIndex, activeCollection.Cards.Count);
+    int startIndex = (int) Mathf.Repeat(currentIndex, activeCollection.Cards.Count);
     // Repeat wraps both ways, e.g. 4 cards, index 0, offset -1 gives 3. Unavailable cards are
     // skipped; the loop ends on returning to the start index, which then is used even if
     // unavailable.
@@ -257,7 +257,7 @@ public class StereoDisplay : InteractableObject, IBackable
     {
       currentIndex = (int) Mathf.Repeat(currentIndex + offset, activeCollection.Cards.Count);
     }
-    while(!activeCollection.Cards[currentIndex].IsAvailable() && currentIndex != searchIndex);
+    while(!activeCollection.Cards[currentIndex].IsAvailable() && currentIndex != startIndex);
 
     // Saves the index of the card now shown, so resuming shows the card viewed last.
     PlayerPrefs.SetInt("lastIndex" + activeCollection.Code, currentIndex);

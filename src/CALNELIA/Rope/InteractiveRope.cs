@@ -134,7 +134,7 @@ namespace CALNELIA.Rope
         public float RemainingLenght(bool normalized = false)
         {
             // With ropeLenght 5 and 2 used, this returns 3, or 0.6 when normalized.
-            float remainingLenght = ropeLenght - segments.Sum(kvp => kvp.lenght);
+            float remainingLenght = ropeLenght - segments.Sum(s => s.lenght);
             return normalized ? remainingLenght / ropeLenght : remainingLenght;
         }
         

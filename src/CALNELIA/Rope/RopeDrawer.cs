@@ -51,7 +51,7 @@ namespace CALNELIA.Rope
 
         public int ClosestRopeSegment(Vector3 point, float minDistance) {
             point = transform.worldToLocalMatrix.MultiplyPoint(point);
-            int closestPoint = -1;
+            int closestSegment = -1;
             // Being near the far end counts as a hit past the last segment, so the returned index
             // equals the point count rather than a segment index.
             if (Vector3.Distance(point, localPositions[localPositions.Count -1]) < minDistance * 1.5) {
@@ -79,10 +79,10 @@ namespace CALNELIA.Rope
                     // Each segment holds divisionsPerSegment-1 pieces, so dividing by that maps a
                     // piece back to its rope segment; the result is not exact once smoothing has
                     // inserted extra points.
-                    closestPoint = i / (divisionsPerSegment - 1);
+                    closestSegment = i / (divisionsPerSegment - 1);
                 }
             }
-            return closestPoint;
+            return closestSegment;
         }
 
         public void UpdateRopeVisual(List<RopeSegment> segments) {
@@ -252,7 +252,7 @@ namespace CALNELIA.Rope
 
         void DrawProceduralRope(List<Vector3> positions, List<Vector3> localPositions, float radious, int sidesN, float totalLenght) {
 
-            var WTM = transform.worldToLocalMatrix;            
+            var worldToLocalMatrix = transform.worldToLocalMatrix;            
             Mesh mesh = meshFilter.sharedMesh;
             if (mesh == null) {
                 mesh = new Mesh();
@@ -310,7 +310,7 @@ namespace CALNELIA.Rope
                     tangents[currentVertex] = Vector3.Cross(forward.normalized, up.normalized);
                     tangents[currentVertex].w = -1;
                     colors[currentVertex] = vertexColor;
-                    vertices[currentVertex++] = WTM.MultiplyPoint(pos + up.normalized * radious);
+                    vertices[currentVertex++] = worldToLocalMatrix.MultiplyPoint(pos + up.normalized * radious);
                 }
                 // The seam vertex repeats the first vertex with U set to 1, so the texture wraps
                 // without running backwards.
