@@ -156,7 +156,7 @@ namespace RalsaVik.DataRetrieving
         {
             if (this.Narration != null) {
                 // Loads into memory (true) so the clip is ready before the full Load runs.
-                this.Narration.Load(true, (CardAudio c1) => { 
+                this.Narration.Load(true, (CardAudio audio) => { 
                     onProgressUpdate?.Invoke(this);
                 });
             } else {
